@@ -1,5 +1,6 @@
 // Stand-in for SharePoint's page base classes and web controls (Microsoft.SharePoint.WebControls,
 // Microsoft.SharePoint.WebPartPages, Microsoft.SharePoint.Utilities): plain ASP.NET controls underneath.
+using System;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
@@ -18,6 +19,63 @@ namespace Microsoft.SharePoint.WebControls
     public class InputFormTextBox : TextBox { }
 
     public class SPGridView : GridView { }
+
+    /// <summary>The sections of SharePoint's input forms (InputFormSection.ascx, InputFormControl.ascx, ButtonSection.ascx):
+    /// each renders its title and its templates, whose controls are the page's own (TemplateInstance.Single).</summary>
+    [ParseChildren(true)]
+    public abstract class InputFormTemplatedControl : UserControl
+    {
+        protected void Add(string html, params ITemplate[] templates)
+        {
+            Controls.Add(new LiteralControl(html));
+            foreach (var template in templates) template?.InstantiateIn(this);
+        }
+    }
+
+    public class InputFormSection : InputFormTemplatedControl
+    {
+        public string Title { get; set; }
+        public string Description { get; set; }
+        [TemplateInstance(TemplateInstance.Single), PersistenceMode(PersistenceMode.InnerProperty)]
+        public ITemplate Template_Description { get; set; }
+        [TemplateInstance(TemplateInstance.Single), PersistenceMode(PersistenceMode.InnerProperty)]
+        public ITemplate Template_InputFormControls { get; set; }
+
+        protected override void OnInit(EventArgs e)
+        {
+            Add("<h3>" + HttpUtility.HtmlEncode(Title) + "</h3><p>" + HttpUtility.HtmlEncode(Description), Template_Description);
+            Add("</p>", Template_InputFormControls);
+            base.OnInit(e);
+        }
+    }
+
+    public class InputFormControl : InputFormTemplatedControl
+    {
+        public string LabelText { get; set; }
+        [TemplateInstance(TemplateInstance.Single), PersistenceMode(PersistenceMode.InnerProperty)]
+        public ITemplate Template_Control { get; set; }
+
+        protected override void OnInit(EventArgs e)
+        {
+            Add("<div>" + HttpUtility.HtmlEncode(LabelText) + " ", Template_Control);
+            Add("</div>");
+            base.OnInit(e);
+        }
+    }
+
+    public class ButtonSection : InputFormTemplatedControl
+    {
+        public bool ShowStandardCancelButton { get; set; } = true;
+        [TemplateInstance(TemplateInstance.Single), PersistenceMode(PersistenceMode.InnerProperty)]
+        public ITemplate Template_Buttons { get; set; }
+
+        protected override void OnInit(EventArgs e)
+        {
+            Add("<div>", Template_Buttons);
+            Add(ShowStandardCancelButton ? "<input type=\"button\" value=\"Cancel\" onclick=\"history.back()\" /></div>" : "</div>");
+            base.OnInit(e);
+        }
+    }
 }
 
 namespace Microsoft.SharePoint.WebPartPages
