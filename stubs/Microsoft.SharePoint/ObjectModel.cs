@@ -351,7 +351,7 @@ namespace Microsoft.SharePoint
             set { Values[ParentList.Fields[fieldId].InternalName] = value; }
         }
 
-        public virtual void Update() { ParentList.Save(this); }
+        public virtual void Update() { if (ID == 0) ParentList.Add(this); else ParentList.Save(this); }
 
         public void Delete() { ParentList.Remove(ID); }
     }

@@ -18,7 +18,7 @@ namespace Microsoft.SharePoint.WebControls
 
     public class InputFormTextBox : TextBox { }
 
-    public class SPGridView : GridView { }
+    public partial class SPGridView : GridView { }
 
     /// <summary>The sections of SharePoint's input forms (InputFormSection.ascx, InputFormControl.ascx, ButtonSection.ascx):
     /// each renders its title and its templates, whose controls are the page's own (TemplateInstance.Single).</summary>

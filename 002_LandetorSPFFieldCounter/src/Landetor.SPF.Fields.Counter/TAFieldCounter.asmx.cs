@@ -106,8 +106,8 @@ namespace Landetor.SPF.Fields.Counter
 
             switch (licState)
             {
-                case LicenseManager.LicenseState.Licensed:
-                case LicenseManager.LicenseState.Trial:
+                case LicenseManager.LicenseState.SubscriptionActive:
+                case LicenseManager.LicenseState.TrialLicense:
 
                     try
                     {

@@ -15,13 +15,13 @@ namespace Landetor.SPF.Fields.Counter
             var landetorProduct = new LicenseManager.SelvoBexProduct(this.GetType().Assembly);
             try
             {
-                return landetorProduct.CheckCachedProductLicenseState();
+                return landetorProduct.CheckProductLicenseState();
 
             }
             catch (Exception ex)
             {
                 LicenseManager.ULSLoggingService.LogError(ex);
-                return LicenseManager.LicenseState.ErrorOccurredAssumeValid;
+                return LicenseManager.LicenseState.Error;
             }
 
         }

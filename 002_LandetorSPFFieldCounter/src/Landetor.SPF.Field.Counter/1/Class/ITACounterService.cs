@@ -1,5 +1,3 @@
-using Landetor.SPF.iWorkflowActionLib.WCF;
-using Landetor.SPF.Fields.Utilities.Web.LandetorSPMAdmin;
 
 using System.Web;
 using System;

@@ -150,9 +150,9 @@ namespace Landetor.SPF.Fields.Counter.Class.Utility
         public static string GetNextSeedValue(TAFieldCounter vobjCounterField)
         {
             LicenseHelper objLicenseHelper = new LicenseHelper();
-            if (objLicenseHelper.GetLicenseState() == LicenseState.Expired)
+            if (objLicenseHelper.GetLicenseState() == LicenseState.TrialExpired)
             {
-                ULSLoggingService.LogMessage("Information", "Counter Field trial Expired");
+                Landetor.SPF.Fields.Utilities.ULSLoggingService.LogMessage("Information", "Counter Field trial Expired");
                 return "error,Trial period has expired!";
             }
             if (string.IsNullOrEmpty(vobjCounterField.GetSeedKey()))

@@ -851,7 +851,7 @@ namespace Landetor.SPF.Fields.Counter.Layouts.Landetor.SPF.Fields.Counter
 
         internal void SetSeedInWeb(SPWeb web, SPScope scope, System.Data.DataRow seedRowData)
         {
-            System.Threading.Mutex mutex = Class.TAFieldCounter.MethodLocker;
+            System.Threading.Mutex mutex = TAFieldCounter.MethodLocker;
             mutex.WaitOne();
 
             SPList currentList = this.GetCurrentList();
@@ -936,7 +936,7 @@ namespace Landetor.SPF.Fields.Counter.Layouts.Landetor.SPF.Fields.Counter
 
         internal void RemoveSeedInWeb(SPWeb web, SPScope scope, System.Data.DataRow deletedDataRow)
         {
-            System.Threading.Mutex mutex = Class.TAFieldCounter.MethodLocker;
+            System.Threading.Mutex mutex = TAFieldCounter.MethodLocker;
             mutex.WaitOne();
 
             SPList currentList = this.GetCurrentList();
