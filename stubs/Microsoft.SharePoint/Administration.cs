@@ -105,7 +105,7 @@ namespace Microsoft.SharePoint.Administration
     public partial class SPAdministrationWebApplication
     {
         public static SPAdministrationWebApplication Local { get { return new SPAdministrationWebApplication(); } }
-        public IList<SPSite> Sites { get { return new List<SPSite> { SPFarm.Local.AdministrationSite }; } }
+        public override IList<SPSite> Sites { get { return new List<SPSite> { SPFarm.Local.AdministrationSite }; } }
     }
 
     public enum SPJobLockType { None = 0, ContentDatabase = 1, Job = 2 }

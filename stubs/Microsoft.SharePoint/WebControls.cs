@@ -16,7 +16,7 @@ namespace Microsoft.SharePoint.WebControls
         public EncodedLiteral() { Mode = LiteralMode.Encode; }
     }
 
-    public class InputFormTextBox : TextBox { }
+    public partial class InputFormTextBox : TextBox { }
 
     public class SPGridView : GridView { }
 

@@ -321,7 +321,7 @@ namespace Landetor.PS.Snapshots.Layouts
             this.txtDescription.Text = snapshotDataSet.Description;
 
             // Set DDL SelectedValue.
-            Landetor.PS.Snapshots.Layouts.WPUtility.SetDropDownSelectedValue(this.ddlDataSource, snapshotDataSet.SnapshotDataSourceUID.ToString());
+            Landetor.PS.Snapshots.WPUtility.SetDropDownSelectedValue(this.ddlDataSource, snapshotDataSet.SnapshotDataSourceUID.ToString());
 
             this.txtSourceQueryString.Text = HttpUtility.HtmlEncode(snapshotDataSet.SourceQueryString);
             this.txtSourceQueryTimeoutMinutes.Text = snapshotDataSet.SourceQueryTimeoutMinutes.ToString();

@@ -9,8 +9,8 @@ namespace Landetor.PS.Snapshots
     [Serializable()]
     public class UnSecuredCredential
     {
-        const string PROPERTY_KEY = "YOUR_PROPERTY_KEY";
-        const string PROPERTY_IV = "YOUR_PROPERTY_IV";
+        const string PROPERTY_KEY = "4J2LxHAH3sKpXoDa48OoiF6/KnEWpYCc";
+        const string PROPERTY_IV = "vr19M+WwVpU=";
 
         public Guid SnapshotCredentialUID;
         public string UserName;
