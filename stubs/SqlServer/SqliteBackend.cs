@@ -303,7 +303,7 @@ namespace SqlServerStandIn
             }
             if ((m = Regex.Match(s, @"^ALTER\s+TABLE\s+" + N + @"\s+(?:WITH\s+(?:NO)?CHECK\s+)?ADD\s+CONSTRAINT\s+" + N + @"\s+(?:PRIMARY\s+KEY|UNIQUE)\s*(?:NON)?(?:CLUSTERED)?\s*\(([^)]*)\)", I)).Success)
                 s = string.Format("CREATE UNIQUE INDEX {0} ON {1} ({2})", m.Groups[2].Value, m.Groups[1].Value, m.Groups[3].Value);
-            if (Regex.IsMatch(s, @"^BEGIN\s+TRAN", I)) s = "BEGIN";
+            if (Regex.IsMatch(s, @"^BEGIN\s+TRAN", I)) s = "BEGIN IMMEDIATE";
             else if (Regex.IsMatch(s, @"^COMMIT(\s+TRAN\w*)?\s*$", I)) s = "COMMIT";
             else if (Regex.IsMatch(s, @"^ROLLBACK(\s+TRAN\w*)?\s*$", I)) s = "ROLLBACK";
             else if ((m = Regex.Match(s, @"^CREATE\s+TABLE\s+" + N, I)).Success)

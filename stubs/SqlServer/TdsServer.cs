@@ -207,7 +207,7 @@ namespace SqlServerStandIn
         {
             int intType = BitConverter.ToUInt16(d, BitConverter.ToInt32(d, 0));
             BinaryWriter w = new BinaryWriter(new MemoryStream());
-            string strError = mobjDb.Transaction(intType == 5 ? "BEGIN" : intType == 7 ? "COMMIT" : "ROLLBACK");
+            string strError = mobjDb.Transaction(intType == 5 ? "BEGIN IMMEDIATE" : intType == 7 ? "COMMIT" : "ROLLBACK");
             if (strError != null) { Error(w, 3902, 16, strError); Done(w, 0xFD, 0x02, 0, 0); Send(w); return; }
             if (intType == 5)
             {
