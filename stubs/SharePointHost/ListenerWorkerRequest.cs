@@ -3,6 +3,7 @@
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Text.RegularExpressions;
 using System.Web.Hosting;
 
 namespace SharePointHost
@@ -12,11 +13,17 @@ namespace SharePointHost
         readonly HttpListenerContext mContext;
         readonly byte[] mBody;
         readonly MemoryStream mOutput = new MemoryStream();
+        readonly string mFilePath;
+
+        /// <summary>The file part of a path, up to the page or service (e.g. /_vti_bin/X/Service.svc); the rest is its path info.</summary>
+        static readonly Regex mFilePattern = new Regex(@"^.*?\.(aspx|asmx|ashx|svc)(?=/|$)", RegexOptions.IgnoreCase);
 
         public ListenerWorkerRequest(HttpListenerContext context)
             : base(context.Request.Url.AbsolutePath.TrimStart('/'), context.Request.Url.Query.TrimStart('?'), null)
         {
             mContext = context;
+            var match = mFilePattern.Match(context.Request.Url.AbsolutePath);
+            mFilePath = match.Success ? match.Value : context.Request.Url.AbsolutePath;
             using (var body = new MemoryStream())
             {
                 context.Request.InputStream.CopyTo(body);
@@ -28,9 +35,9 @@ namespace SharePointHost
         public override string GetHttpVersion() { return "HTTP/" + mContext.Request.ProtocolVersion; }
         public override string GetRawUrl() { return mContext.Request.RawUrl; }
         public override string GetUriPath() { return mContext.Request.Url.AbsolutePath; }
-        public override string GetFilePath() { return GetUriPath(); }
-        public override string GetFilePathTranslated() { return MapPath(GetUriPath()); }
-        public override string GetPathInfo() { return string.Empty; }
+        public override string GetFilePath() { return mFilePath; }
+        public override string GetFilePathTranslated() { return MapPath(mFilePath); }
+        public override string GetPathInfo() { return GetUriPath().Substring(mFilePath.Length); }
         public override string GetServerName() { return mContext.Request.Url.Host; }
         public override int GetLocalPort() { return mContext.Request.LocalEndPoint.Port; }
         public override string GetRemoteAddress() { return mContext.Request.RemoteEndPoint.Address.ToString(); }
