@@ -30,7 +30,7 @@ namespace SharePointHost
         public void Start(int caPort, int sitePort)
         {
             SPFarm.Reset(Url(caPort));
-            SPFarm.Local.CreateSite(Url(sitePort), "Landetor");
+            SPFarm.Local.CreateSite(Url(sitePort), "Landetor").RootWeb.Lists.Add("Invoices", "", SPListTemplateType.GenericList);
             foreach (var feature in Features()) feature.FeatureActivated(new SPFeatureReceiverProperties());
 
             var listener = new HttpListener();

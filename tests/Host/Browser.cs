@@ -33,7 +33,7 @@ namespace Landetor.Tests.Host
             foreach (Match input in Regex.Matches(Html, "<input [^>]*>"))
             {
                 var attributes = Regex.Matches(input.Value, "(\\w+)=\"([^\"]*)\"").Cast<Match>().ToDictionary(a => a.Groups[1].Value, a => WebUtility.HtmlDecode(a.Groups[2].Value));
-                if (attributes.ContainsKey("disabled") || attributes["type"] == "submit" || attributes["type"] == "file" || (attributes["type"] == "checkbox" && !attributes.ContainsKey("checked"))) continue;
+                if (attributes.ContainsKey("disabled") || attributes["type"] == "submit" || attributes["type"] == "image" || attributes["type"] == "file" || (attributes["type"] == "checkbox" && !attributes.ContainsKey("checked"))) continue;
                 form[attributes["name"]] = attributes.ContainsKey("value") ? attributes["value"] : "on";
             }
             foreach (var field in fields.Select(f => f.Split(new[] { '=' }, 2)))
@@ -58,10 +58,18 @@ namespace Landetor.Tests.Host
             return Send(new HttpRequestMessage(HttpMethod.Post, Url) { Content = content });
         }
 
-        /// <summary>The form name of the control with this ID (e.g. ifsInstallLicense$filLicense for filLicense).</summary>
+        /// <summary>The form name of the control with this ID (e.g. ifsInstallLicense$filLicense for filLicense); a name
+        /// no input has (an image button's x and y) as it is.</summary>
         string Name(string id)
         {
-            return id.StartsWith("__") ? id : Regex.Match(Html, "name=\"([^\"]*\\$)?" + Regex.Escape(id) + "\"").Value.Substring(6).TrimEnd('"');
+            var name = Regex.Match(Html, "name=\"([^\"]*\\$)?" + Regex.Escape(id) + "\"");
+            return id.StartsWith("__") || !name.Success ? id : name.Value.Substring(6).TrimEnd('"');
+        }
+
+        /// <summary>POSTs a JSON body to a service operation; its answer is in Html.</summary>
+        public Browser PostJson(string url, string json)
+        {
+            return Send(new HttpRequestMessage(HttpMethod.Post, url) { Content = new StringContent(json, Encoding.UTF8, "application/json") });
         }
 
         Browser Send(HttpRequestMessage request)

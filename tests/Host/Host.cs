@@ -11,13 +11,16 @@ namespace Landetor.Tests.Host
     {
         public static readonly SharePointServer Server;
         public static readonly string CentralAdmin;
+        public static readonly string Site;
 
         static Host()
         {
             var caPort = FreePort();
-            Server = Program.Start(caPort, FreePort());
+            var sitePort = FreePort();
+            Server = Program.Start(caPort, sitePort);
             Server.Domain.DoCallBack(InFarm.RegisterProduct);
             CentralAdmin = "http://127.0.0.1:" + caPort;
+            Site = "http://127.0.0.1:" + sitePort;
         }
 
         /// <summary>Code run in the host's application domain: not in Host, whose static constructor would start a host there too.</summary>

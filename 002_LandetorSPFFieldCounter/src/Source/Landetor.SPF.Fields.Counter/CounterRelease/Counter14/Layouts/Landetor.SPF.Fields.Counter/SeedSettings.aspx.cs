@@ -423,6 +423,9 @@ namespace Landetor.SPF.Fields.Counter.Layouts.Landetor.SPF.Fields.Counter
 
                 this.hdnGridMode.Text = "Safe";
             }
+
+            //Keep the edited row in the view state, as RowDeleting does, so that Save writes it.
+            this.GridSeedsData = this.GridSeedsData;
         }
 
         private bool IsValidData(GridViewRow vobjNewRow, int vintRowId)
