@@ -28,7 +28,7 @@ namespace Microsoft.SharePoint.WebControls
         public DateTime SelectedDate
         {
             get { return string.IsNullOrEmpty(Text) ? DateTime.Now : DateTime.Parse(Text, CultureInfo.GetCultureInfo(LocaleId)); }
-            set { Text = value.ToString(DateOnly ? "d" : "g", CultureInfo.GetCultureInfo(LocaleId)); }
+            set { Text = value == DateTime.MinValue ? string.Empty : value.ToString(DateOnly ? "d" : "g", CultureInfo.GetCultureInfo(LocaleId)); }
         }
     }
 }

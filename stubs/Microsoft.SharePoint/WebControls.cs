@@ -63,7 +63,7 @@ namespace Microsoft.SharePoint.WebControls
         }
     }
 
-    public class ButtonSection : InputFormTemplatedControl
+    public partial class ButtonSection : InputFormTemplatedControl
     {
         public bool ShowStandardCancelButton { get; set; } = true;
         [TemplateInstance(TemplateInstance.Single), PersistenceMode(PersistenceMode.InnerProperty)]

@@ -33,8 +33,8 @@ namespace Landetor.Tests.Host
             foreach (Match input in Regex.Matches(Html, "<input [^>]*>"))
             {
                 var attributes = Regex.Matches(input.Value, "(\\w+)=\"([^\"]*)\"").Cast<Match>().ToDictionary(a => a.Groups[1].Value, a => WebUtility.HtmlDecode(a.Groups[2].Value));
-                if (attributes.ContainsKey("disabled") || attributes["type"] == "submit" || attributes["type"] == "file" || (attributes["type"] == "checkbox" && !attributes.ContainsKey("checked"))) continue;
-                form[attributes["name"]] = attributes.ContainsKey("value") ? attributes["value"] : "on";
+                if (attributes.ContainsKey("disabled") || attributes["type"] == "submit" || attributes["type"] == "button" || attributes["type"] == "file" || (attributes["type"] == "checkbox" && !attributes.ContainsKey("checked"))) continue;
+                form[attributes["name"]] = attributes.ContainsKey("value") ? attributes["value"] : attributes["type"] == "checkbox" ? "on" : "";
             }
             foreach (var field in fields.Select(f => f.Split(new[] { '=' }, 2)))
             {

@@ -9,6 +9,10 @@
         <li><a href="/_layouts/15/Landetor.SPF.LicenseManager/SelvoBex.aspx">Manage SelvoBex product licenses</a></li>
         <li><a href="/_layouts/15/Landetor.SPF.LicenseManager/NotificationSettingsItem.aspx">License expiry notification settings</a></li>
     </ul>
+    <h2>Project Server Snapshots</h2>
+    <ul>
+        <li><a href="/_admin/Landetor.PS.Snapshots/ProductRegistration.aspx">Product registration</a></li>
+    </ul>
     <h2>Monitoring</h2>
     <ul>
         <li><a href="/_admin/ServiceJobDefinitions.aspx">Review job definitions</a></li>
