@@ -1,7 +1,10 @@
+using System;
+using System.IO;
 using System.Linq;
 using Landetor.SPF.LicenseManager.Features.LicenseManagerFarm;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
+using SqlServerStandIn;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -22,5 +25,12 @@ namespace Landetor.Tests
         {
             return SPFarm.Local.JobDefinitions.OfType<T>().Single();
         }
+    }
+
+    /// <summary>The SQL Server stand-in, started once for the test run on a free port with a new data folder.</summary>
+    static class SqlServer
+    {
+        public const string Login = "snapshots", Password = "Snapshots-2026";
+        public static readonly string Address = "127.0.0.1," + TdsServer.Start(0, Path.Combine(Path.GetTempPath(), "LandetorTests-" + Guid.NewGuid().ToString("N")), Login, Password);
     }
 }

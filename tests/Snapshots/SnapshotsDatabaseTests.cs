@@ -8,28 +8,13 @@ using Landetor.PS.Snapshots.Features.SnapshotsFarm;
 using Landetor.PS.Snapshots.TimerJobs;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
-using SqlServerStandIn;
 using Xunit;
 
 namespace Landetor.Tests.Snapshots
 {
-    /// <summary>The SQL Server stand-in, started once on a free port with a temporary data folder.</summary>
-    public class SqlServerFixture : IDisposable
+    public class SnapshotsDatabaseTests
     {
-        public readonly string Folder = Path.Combine(Path.GetTempPath(), "sqltests-" + Guid.NewGuid().ToString("N"));
-        public readonly string Server;
-
-        public SqlServerFixture() { Server = "127.0.0.1," + TdsServer.Start(0, Folder, "snapshots", "Pa55word!"); }
-
-        public void Dispose() { TdsServer.Stop(); SqlConnection.ClearAllPools(); try { Directory.Delete(Folder, true); } catch (IOException) { } }
-    }
-
-    public class SnapshotsDatabaseTests : IClassFixture<SqlServerFixture>
-    {
-        readonly SqlServerFixture sql;
         SPSite site;
-
-        public SnapshotsDatabaseTests(SqlServerFixture sql) { this.sql = sql; }
 
         /// <summary>A content site whose configuration database is saved as ConfigConnection.aspx saves it (a new database per test).</summary>
         ConfigConnectionItem Configured()
@@ -37,7 +22,7 @@ namespace Landetor.Tests.Snapshots
             Farm.New();
             new SnapshotsFarmEventReceiver().FeatureActivated(new SPFeatureReceiverProperties());
             site = SPFarm.Local.CreateSite("http://127.0.0.1/sites/pwa", "PWA");
-            var item = new ConfigConnectionItem { SQLServerName = sql.Server, SQLDatabaseName = "Config" + Guid.NewGuid().ToString("N"), UserName = "snapshots", Password = "Pa55word!" };
+            var item = new ConfigConnectionItem { SQLServerName = SqlServer.Address, SQLDatabaseName = "Config" + Guid.NewGuid().ToString("N"), UserName = SqlServer.Login, Password = SqlServer.Password };
             DBManager.CreateOrAttachToDatabase(true, item.SQLServerName, item.SQLDatabaseName, item.WindowsIntegratedSecurity, item.UserName, item.Password);
             item.Save(site);
             return item;
@@ -47,7 +32,7 @@ namespace Landetor.Tests.Snapshots
         static SnapshotIndex SaveTemplate(ConfigConnectionItem item, ScheduleFrequencyUnit unit, DateTime nextRun)
         {
             var now = DateTime.Now;
-            SnapshotManager.SaveSnapshotCredential(item, new UnSecuredCredential { UserName = "snapshots", Password = "Pa55word!", CreatedByUserName = "me", CreatedDateTime = now, ModifiedByUserName = "me", ModifiedDateTime = now });
+            SnapshotManager.SaveSnapshotCredential(item, new UnSecuredCredential { UserName = SqlServer.Login, Password = SqlServer.Password, CreatedByUserName = "me", CreatedDateTime = now, ModifiedByUserName = "me", ModifiedDateTime = now });
             var credential = SnapshotManager.ListSnapshotCredentials(item).Single();
             var source = new SnapshotDataSource { Name = "PWA", Description = "Project Server", DataSourceType = 0, SnapshotCredentialUID = credential.SnapshotCredentialUID, CredentialType = 0, DataSourceConnectionString = "Data Source=127.0.0.1;Initial Catalog=PWA", CreatedByUserName = "me", CreatedDateTime = now, ModifiedByUserName = "me", ModifiedDateTime = now };
             SnapshotManager.SaveSnapshotDataSource(item, source);
@@ -95,7 +80,7 @@ namespace Landetor.Tests.Snapshots
             var source = SnapshotManager.ListSnapshotDataSource(item).Single();
             var credential = SnapshotManager.GetSnapshotCredential(item, source.SnapshotCredentialUID);
 
-            Assert.Equal("Pa55word!", credential.Password);
+            Assert.Equal(SqlServer.Password, credential.Password);
             Assert.Equal("ProjectSnapshot", dataSet.TargetTableName);
             Assert.Equal("ProjectName", SnapshotManager.ListSnapshotIndexes(item, dataSet.SnapshotDataSetUID).Single().FieldNames);
             Assert.Equal("Duplicate project", SnapshotManager.GetSnapshotIndex(item, index.SnapshotDataSetIndexUID).ViolationUserMessage);
@@ -156,7 +141,7 @@ namespace Landetor.Tests.Snapshots
             dataSet.Enabled = true;
             SnapshotManager.SaveSnapshotDataSet(item, dataSet);
             Assert.Contains("OleDb", Assert.ThrowsAny<Exception>(() => SnapshotManager.CreateSnapshotTable(item, dataSet.SnapshotDataSetUID)).ToString());
-            using (var connection = new SqlConnection(DBManager.CreateSqlConnectionString(storage.SQLServerName, storage.SQLDatabaseName, false, "snapshots", "Pa55word!")))
+            using (var connection = new SqlConnection(DBManager.CreateSqlConnectionString(storage.SQLServerName, storage.SQLDatabaseName, false, SqlServer.Login, SqlServer.Password)))
             {
                 connection.Open();
                 new SqlCommand("CREATE TABLE [dbo].[ProjectSnapshot]([RowUID] [uniqueidentifier] NOT NULL, [SnapshotInstanceUID] [uniqueidentifier] NOT NULL, [ProjectName] nvarchar(255) NOT NULL)", connection).ExecuteNonQuery();
@@ -170,7 +155,7 @@ namespace Landetor.Tests.Snapshots
             Assert.False(SnapshotManager.CheckIfSnapshotTableIndexExists(item, index.SnapshotDataSetIndexUID));
 
             SnapshotManager.DeleteSnapshotTable(item, dataSet.SnapshotDataSetUID);
-            using (var connection = new SqlConnection(DBManager.CreateSqlConnectionString(storage.SQLServerName, storage.SQLDatabaseName, false, "snapshots", "Pa55word!")))
+            using (var connection = new SqlConnection(DBManager.CreateSqlConnectionString(storage.SQLServerName, storage.SQLDatabaseName, false, SqlServer.Login, SqlServer.Password)))
             {
                 connection.Open();
                 Assert.Equal(0, new SqlCommand("SELECT COUNT(*) FROM sys.objects WHERE name = 'ProjectSnapshot'", connection).ExecuteScalar());
