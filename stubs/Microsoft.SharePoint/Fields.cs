@@ -1,5 +1,6 @@
 // Stand-in for SharePoint's field types (Microsoft.SharePoint): SPFieldText, custom properties, and custom field types,
-// each created as the class its field type definition names (TEMPLATE\XML\fldtypes*.xml, read from beside this assembly).
+// each created as the class its field type definition names (TEMPLATE\XML\fldtypes*.xml, read from beside this assembly),
+// and the definitions themselves (SPWeb.FieldTypeDefinitionCollection).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -39,7 +40,7 @@ namespace Microsoft.SharePoint
     public partial class SPFieldCollection
     {
         readonly Dictionary<string, Dictionary<string, object>> mCustomProperties = new Dictionary<string, Dictionary<string, object>>();
-        static Dictionary<string, string> mFieldTypeClasses;
+        static List<SPFieldTypeDefinition> mFieldTypes;
         static readonly object mFieldTypesLock = new object();
 
         internal Dictionary<string, object> CustomProperties(string internalName)
@@ -70,25 +71,47 @@ namespace Microsoft.SharePoint
             return added.InternalName;
         }
 
-        static SPField Create(string typeName, params object[] args)
+        /// <summary>The field type definitions of TEMPLATE\XML\fldtypes*.xml beside this assembly, read once.</summary>
+        internal static List<SPFieldTypeDefinition> FieldTypeDefinitions()
         {
             lock (mFieldTypesLock)
             {
-                if (mFieldTypeClasses == null)
+                if (mFieldTypes == null)
                 {
                     var folder = Path.Combine(Path.GetDirectoryName(new Uri(typeof(SPField).Assembly.CodeBase).LocalPath), "TEMPLATE", "XML");
-                    mFieldTypeClasses = (Directory.Exists(folder) ? Directory.GetFiles(folder, "fldtypes*.xml") : new string[0])
-                        .SelectMany(f => XDocument.Load(f).Root.Elements("FieldType"))
-                        .ToDictionary(t => Definition(t, "TypeName"), t => Definition(t, "FieldTypeClass"));
+                    mFieldTypes = (Directory.Exists(folder) ? Directory.GetFiles(folder, "fldtypes*.xml") : new string[0])
+                        .SelectMany(f => XDocument.Load(f).Root.Elements("FieldType")).Select(t => new SPFieldTypeDefinition(t)).ToList();
                 }
+                return mFieldTypes;
             }
-            string typeClass;
-            return mFieldTypeClasses.TryGetValue(typeName, out typeClass) ? (SPField)Activator.CreateInstance(Type.GetType(typeClass, true), args) : null;
         }
 
-        static string Definition(XElement fieldType, string name)
+        static SPField Create(string typeName, params object[] args)
         {
-            return fieldType.Elements("Field").Where(f => (string)f.Attribute("Name") == name).Select(f => f.Value.Trim()).FirstOrDefault();
+            var definition = FieldTypeDefinitions().FirstOrDefault(d => d.TypeName == typeName);
+            return definition == null ? null : (SPField)Activator.CreateInstance(Type.GetType(definition.FieldTypeClass, true), args);
         }
+    }
+
+    public class SPFieldTypeDefinition
+    {
+        internal SPFieldTypeDefinition(XElement fieldType)
+        {
+            Func<string, string> field = name => fieldType.Elements("Field").Where(f => (string)f.Attribute("Name") == name).Select(f => f.Value.Trim()).FirstOrDefault();
+            TypeName = field("TypeName");
+            TypeDisplayName = field("TypeDisplayName");
+            FieldTypeClass = field("FieldTypeClass");
+            FieldEditorUserControl = field("FieldEditorUserControl");
+        }
+
+        public string TypeName { get; }
+        public string TypeDisplayName { get; }
+        public string FieldTypeClass { get; }
+        public string FieldEditorUserControl { get; }
+    }
+
+    public partial class SPWeb
+    {
+        public List<SPFieldTypeDefinition> FieldTypeDefinitionCollection { get { return SPFieldCollection.FieldTypeDefinitions(); } }
     }
 }

@@ -63,7 +63,7 @@ namespace Microsoft.SharePoint.WebControls
         }
     }
 
-    public partial class ButtonSection : InputFormTemplatedControl
+    public class ButtonSection : InputFormTemplatedControl
     {
         public bool ShowStandardCancelButton { get; set; } = true;
         [TemplateInstance(TemplateInstance.Single), PersistenceMode(PersistenceMode.InnerProperty)]
@@ -72,8 +72,14 @@ namespace Microsoft.SharePoint.WebControls
         protected override void OnInit(EventArgs e)
         {
             Add("<div>", Template_Buttons);
-            Add(ShowStandardCancelButton ? "<input type=\"button\" value=\"Cancel\" onclick=\"history.back()\" /></div>" : "</div>");
             base.OnInit(e);
+        }
+
+        /// <summary>The standard Cancel button as the page has set it by now (pages turn it off in their Load).</summary>
+        protected override void Render(HtmlTextWriter writer)
+        {
+            base.Render(writer);
+            writer.Write(ShowStandardCancelButton ? "<input type=\"button\" value=\"Cancel\" onclick=\"history.back()\" /></div>" : "</div>");
         }
     }
 }

@@ -1,42 +1,29 @@
 <%@ Page Language="C#" %>
 <%@ Assembly Name="Microsoft.SharePoint" %>
 <%@ Import Namespace="System.Collections.Generic" %>
-<%@ Import Namespace="System.IO" %>
-<%@ Import Namespace="System.Xml" %>
 <%@ Import Namespace="Microsoft.SharePoint" %>
 <%@ Import Namespace="Microsoft.SharePoint.WebControls" %>
 <%-- Stand-in for SharePoint's new column page (FldNewEx.aspx) for the field types that have an editor control
-     (FieldEditorUserControl in TEMPLATE\XML\fldtypes*.xml beside Microsoft.SharePoint.dll): the control is loaded into the page, InitializeWithField
+     (FieldEditorUserControl in the web's field type definitions): the control is loaded into the page, InitializeWithField
      on each load, and on OK the new field of the type gets the control's OnSaveChange before it is added to the list. --%>
 <script runat="server">
     SPList mList;
     IFieldEditor mEditor;
 
-    /// <summary>The field types with an editor control: { TypeName, TypeDisplayName, FieldEditorUserControl }
-    /// (no LINQ here: the test run's bin holds netstandard libraries whose System.Linq extensions the page compiler would see).</summary>
-    static List<string[]> FieldTypes()
+    /// <summary>The field types with an editor control (no LINQ here: the test run's bin holds netstandard libraries
+    /// whose System.Linq extensions the page compiler would see).</summary>
+    static List<SPFieldTypeDefinition> FieldTypes()
     {
-        List<string[]> lstTypes = new List<string[]>();
-        foreach (string strFile in Directory.GetFiles(Path.Combine(Path.GetDirectoryName(new Uri(typeof(SPField).Assembly.CodeBase).LocalPath), "TEMPLATE", "XML"), "fldtypes*.xml"))
-        {
-            XmlDocument xmlTypes = new XmlDocument();
-            xmlTypes.Load(strFile);
-            foreach (XmlNode xmlType in xmlTypes.SelectNodes("/FieldTypes/FieldType"))
-            {
-                XmlNode xmlEditor = xmlType.SelectSingleNode("Field[@Name='FieldEditorUserControl']");
-                if (xmlEditor != null) lstTypes.Add(new[] { xmlType.SelectSingleNode("Field[@Name='TypeName']").InnerText.Trim(), xmlType.SelectSingleNode("Field[@Name='TypeDisplayName']").InnerText.Trim(), xmlEditor.InnerText.Trim() });
-            }
-        }
-        return lstTypes;
+        return SPContext.Current.Web.FieldTypeDefinitionCollection.FindAll(t => t.FieldEditorUserControl != null);
     }
 
     protected override void OnInit(EventArgs e)
     {
         mList = SPContext.Current.List;
-        string[] arrType = FieldTypes().Find(t => t[0] == Request.QueryString["FieldTypeParam"]);
-        if (arrType != null)
+        SPFieldTypeDefinition objType = FieldTypes().Find(t => t.TypeName == Request.QueryString["FieldTypeParam"]);
+        if (objType != null)
         {
-            Control ctlEditor = LoadControl(arrType[2]);
+            Control ctlEditor = LoadControl(objType.FieldEditorUserControl);
             plhEditor.Controls.Add(ctlEditor);
             mEditor = (IFieldEditor)ctlEditor;
         }
@@ -64,8 +51,8 @@
     <form runat="server">
         <h1>Create Column: <%= HttpUtility.HtmlEncode(mList.Title) %></h1>
         <p>Type:
-        <% foreach (string[] arrType in FieldTypes()) { %>
-            <a href="/_layouts/FldNewEx.aspx?List=<%= mList.ID %>&amp;FieldTypeParam=<%= HttpUtility.UrlEncode(arrType[0]) %>"><%= HttpUtility.HtmlEncode(arrType[1]) %></a>
+        <% foreach (SPFieldTypeDefinition objType in FieldTypes()) { %>
+            <a href="/_layouts/FldNewEx.aspx?List=<%= mList.ID %>&amp;FieldTypeParam=<%= HttpUtility.UrlEncode(objType.TypeName) %>"><%= HttpUtility.HtmlEncode(objType.TypeDisplayName) %></a>
         <% } %>
         </p>
         <p>Column name: <input type="text" name="DisplayNameParam" value="<%= HttpUtility.HtmlAttributeEncode(Request.Form["DisplayNameParam"] ?? Request.QueryString["DisplayNameParam"]) %>" /></p>

@@ -44,12 +44,12 @@ namespace Landetor.SPF.LicenseManager
 			try
 			{
 				var product = SelvoBexProduct.GetProduct(mstrAppCode);
-				if (Convert.ToInt32(product["TamperedTransactionID"]) > 0 || !VerifyLedger(product))
+				var transactions = ListTransactions();
+				if (Convert.ToInt32(product["TamperedTransactionID"]) > 0 || !VerifyLedger(product, transactions))
 				{
 					return LicenseState.Violated;
 				}
 
-				var transactions = ListTransactions();
 				if (transactions.Any(t => Convert.ToInt32(t["TransactionQuantity"]) > 0))
 				{
 					return Balance(transactions) > 0 ? LicenseState.SubscriptionActive : LicenseState.CreditsConsumed;
@@ -216,10 +216,10 @@ namespace Landetor.SPF.LicenseManager
 		/// <summary>
 		/// Follows the checksum chain of the product's transactions; marks the first one that does not verify.
 		/// </summary>
-		private bool VerifyLedger(SPListItem product)
+		private bool VerifyLedger(SPListItem product, SPListItem[] transactions)
 		{
 			var previousCheckSum = string.Empty;
-			foreach (var transaction in ListTransactions())
+			foreach (var transaction in transactions)
 			{
 				var checkSum = CalcTransactionCheckSum(transaction, previousCheckSum);
 				if (Convert.ToBoolean(transaction["TamperedWith"]) || checkSum != Crypto.DecryptStringNotSecure(Convert.ToString(transaction["CumulativeCheckSum"])))
