@@ -5,6 +5,7 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Threading;
+using System.Transactions;
 using System.Web;
 using Landetor.PS.Snapshots.Features.SnapshotsFarm;
 using Landetor.SPF.Fields.Counter.Features.SelvoBexCounterFieldFarm;
@@ -42,7 +43,9 @@ namespace SharePointHost
                 while (true)
                 {
                     var context = listener.GetContext();
-                    ThreadPool.QueueUserWorkItem(_ => HttpRuntime.ProcessRequest(new ListenerWorkerRequest(context)));
+                    // each request starts without an ambient transaction, as under IIS: Mono's WCF leaves one on the
+                    // pool threads that served a service request, and SqlClient would enlist the next page's connections in it
+                    ThreadPool.QueueUserWorkItem(_ => { Transaction.Current = null; HttpRuntime.ProcessRequest(new ListenerWorkerRequest(context)); });
                 }
             }) { IsBackground = true }.Start();
             new Thread(RunTimer) { IsBackground = true }.Start();
