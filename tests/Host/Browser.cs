@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
@@ -8,7 +9,7 @@ using System.Text.RegularExpressions;
 
 namespace Landetor.Tests.Host
 {
-    /// <summary>Opens the host's pages as a browser does: GET a page, then POST its own form back (hidden fields,
+    /// <summary>Opens the host's pages as a browser does: GET a page, then POST its own form to its action (hidden fields,
     /// enabled inputs, the clicked button; multipart, with an optional file), following redirects.
     /// Fields and buttons are named by control ID.</summary>
     class Browser
@@ -55,7 +56,8 @@ namespace Landetor.Tests.Host
             body.Append("--" + boundary + "--\r\n");
             var content = new StringContent(body.ToString());
             content.Headers.ContentType = MediaTypeHeaderValue.Parse("multipart/form-data; boundary=" + boundary);
-            return Send(new HttpRequestMessage(HttpMethod.Post, Url) { Content = content });
+            var action = Regex.Match(Html, "<form [^>]*action=\"([^\"]*)\"");
+            return Send(new HttpRequestMessage(HttpMethod.Post, action.Success ? new Uri(new Uri(Url), WebUtility.HtmlDecode(action.Groups[1].Value)).ToString() : Url) { Content = content });
         }
 
         /// <summary>The form name of the control with this ID (e.g. ifsInstallLicense$filLicense for filLicense); a name

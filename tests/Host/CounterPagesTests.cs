@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Net;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -18,11 +19,11 @@ namespace Landetor.Tests.Host
         }
 
         /// <summary>SeedSettings.aspx with the query string the editor's "Manage seeds" link gives it.</summary>
-        static Browser Seeds()
+        static Browser Seeds(string vstrQuery = "")
         {
             var strWeb = Regex.Match(NewColumn().Html, "hdnWebGuid\" value=\"([^\"]+)\"").Groups[1].Value;
             return new Browser().Get(Host.Site + "/_layouts/15/Landetor.SPF.Fields.Counter/SeedSettings.aspx?Site=" + Uri.EscapeDataString(Host.Site)
-                + "&Web=" + strWeb + "&List=" + mstrList + "&UserEditable=false&SelectedScope=List&FieldTypeParam=TAFieldCounter&DisplayNameParam=No");
+                + "&Web=" + strWeb + "&List=" + mstrList + "&UserEditable=false&SelectedScope=List&FieldTypeParam=TAFieldCounter&DisplayNameParam=No" + vstrQuery);
         }
 
         static Browser Click(Browser page, string vstrImageButton)
@@ -80,6 +81,20 @@ namespace Landetor.Tests.Host
 
             page.Get(Host.Site + "/_layouts/15/ListItems.aspx?List=" + mstrList).Post("btnAddItem", "txtTitle=third");
             Assert.Matches(">third<.*?>SO-10<", Regex.Replace(page.Html, "\\s", ""));
+        }
+
+        [Fact]
+        public void EditingACounterColumnOnItsEditPageNumbersItsNextItemFromTheNewSeed()
+        {
+            CounterColumn("Ticket", "TA", "TA-", "1");
+            var page = Update(Click(Seeds("&Field=Ticket"), "btnAddItem"), "Seed Name=TB", "Prefix=TB-", "Width=1").Post("btnSave");
+            Assert.Contains("/_layouts/FldEditEx.aspx?List=" + mstrList + "&Field=Ticket&", page.Url);
+
+            page = page.Get(Host.Site + WebUtility.HtmlDecode(Regex.Match(page.Get(Host.Site + "/_layouts/15/ListItems.aspx?List=" + mstrList).Html, "href=\"([^\"]*FldEditEx.aspx[^\"]*Field=Ticket)\"").Groups[1].Value));
+            Assert.Contains("hdnSeedName\" value=\"TA\"", page.Html);
+            page.Post("btnOK", "ddlScope=List", "ddlSeed=TB").Post("btnAddItem", "txtTitle=ticket");
+
+            Assert.Matches(">ticket<.*?>TB-1<", Regex.Replace(page.Html, "\\s", ""));
         }
 
         [Fact]

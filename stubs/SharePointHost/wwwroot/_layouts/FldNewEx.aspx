@@ -3,11 +3,14 @@
 <%@ Import Namespace="System.Collections.Generic" %>
 <%@ Import Namespace="Microsoft.SharePoint" %>
 <%@ Import Namespace="Microsoft.SharePoint.WebControls" %>
-<%-- Stand-in for SharePoint's new column page (FldNewEx.aspx) for the field types that have an editor control
-     (FieldEditorUserControl in the web's field type definitions): the control is loaded into the page, InitializeWithField
-     on each load, and on OK the new field of the type gets the control's OnSaveChange before it is added to the list. --%>
+<%-- Stand-in for SharePoint's new column page (FldNewEx.aspx) and column edit page (FldEditEx.aspx?Field=…, which
+     transfers here) for the field types that have an editor control (FieldEditorUserControl in the web's field type
+     definitions): the control is loaded into the page, InitializeWithField (the list's field, or none for a new column)
+     on each load, and on OK the new field of the type gets the control's OnSaveChange before it is added to the list,
+     or the existing field gets it before its Update. --%>
 <script runat="server">
     SPList mList;
+    SPField mField;
     IFieldEditor mEditor;
 
     /// <summary>The field types with an editor control (no LINQ here: the test run's bin holds netstandard libraries
@@ -20,7 +23,13 @@
     protected override void OnInit(EventArgs e)
     {
         mList = SPContext.Current.List;
-        SPFieldTypeDefinition objType = FieldTypes().Find(t => t.TypeName == Request.QueryString["FieldTypeParam"]);
+        string strTypeName = Request.QueryString["FieldTypeParam"];
+        if (Request.QueryString["Field"] != null)
+        {
+            mField = mList.Fields.GetFieldByInternalName(Request.QueryString["Field"]);
+            strTypeName = mField.TypeAsString;
+        }
+        SPFieldTypeDefinition objType = FieldTypes().Find(t => t.TypeName == strTypeName);
         if (objType != null)
         {
             Control ctlEditor = LoadControl(objType.FieldEditorUserControl);
@@ -34,14 +43,22 @@
     protected override void OnLoad(EventArgs e)
     {
         base.OnLoad(e);
-        if (mEditor != null) mEditor.InitializeWithField(null);
+        if (mEditor != null) mEditor.InitializeWithField(mField);
     }
 
     protected void btnOK_Click(object sender, EventArgs e)
     {
-        SPField objField = mList.Fields.CreateNewField(Request.QueryString["FieldTypeParam"], Request.Form["DisplayNameParam"]);
-        mEditor.OnSaveChange(objField, true);
-        mList.Fields.Add(objField);
+        if (mField != null)
+        {
+            mEditor.OnSaveChange(mField, false);
+            mField.Update();
+        }
+        else
+        {
+            SPField objField = mList.Fields.CreateNewField(Request.QueryString["FieldTypeParam"], Request.Form["DisplayNameParam"]);
+            mEditor.OnSaveChange(objField, true);
+            mList.Fields.Add(objField);
+        }
         Response.Redirect("/_layouts/15/ListItems.aspx?List=" + mList.ID);
     }
 </script>
@@ -49,13 +66,15 @@
 <head><title>Create Column</title></head>
 <body>
     <form runat="server">
-        <h1>Create Column: <%= HttpUtility.HtmlEncode(mList.Title) %></h1>
+        <h1><%= mField == null ? "Create Column" : "Change Column" %>: <%= HttpUtility.HtmlEncode(mList.Title) %></h1>
+        <% if (mField == null) { %>
         <p>Type:
         <% foreach (SPFieldTypeDefinition objType in FieldTypes()) { %>
             <a href="/_layouts/FldNewEx.aspx?List=<%= mList.ID %>&amp;FieldTypeParam=<%= HttpUtility.UrlEncode(objType.TypeName) %>"><%= HttpUtility.HtmlEncode(objType.TypeDisplayName) %></a>
         <% } %>
         </p>
         <p>Column name: <input type="text" name="DisplayNameParam" value="<%= HttpUtility.HtmlAttributeEncode(Request.Form["DisplayNameParam"] ?? Request.QueryString["DisplayNameParam"]) %>" /></p>
+        <% } %>
         <input type="hidden" name="FieldTypeParam" value="<%= HttpUtility.HtmlAttributeEncode(Request.QueryString["FieldTypeParam"]) %>" />
         <asp:PlaceHolder ID="plhEditor" runat="server" />
         <asp:Button ID="btnOK" runat="server" Text="OK" OnClick="btnOK_Click" />

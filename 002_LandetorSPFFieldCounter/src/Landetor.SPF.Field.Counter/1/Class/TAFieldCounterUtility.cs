@@ -150,7 +150,8 @@ namespace Landetor.SPF.Fields.Counter.Class.Utility
         public static string GetNextSeedValue(TAFieldCounter vobjCounterField)
         {
             LicenseHelper objLicenseHelper = new LicenseHelper();
-            if (objLicenseHelper.GetLicenseState() == LicenseState.TrialExpired)
+            LicenseState enmLicenseState = objLicenseHelper.GetLicenseState();
+            if (enmLicenseState == LicenseState.TrialExpired || enmLicenseState == LicenseState.CreditsConsumed || enmLicenseState == LicenseState.Violated)
             {
                 Landetor.SPF.Fields.Utilities.ULSLoggingService.LogMessage("Information", "Counter Field trial Expired");
                 return "error,Trial period has expired!";

@@ -12,6 +12,12 @@
         base.OnInit(e);
     }
 
+    /// <summary>Whether the field's type has an editor control: its column is changed on FldEditEx.aspx.</summary>
+    static bool HasEditor(SPField objField)
+    {
+        return SPContext.Current.Web.FieldTypeDefinitionCollection.Exists(t => t.TypeName == objField.TypeAsString && t.FieldEditorUserControl != null);
+    }
+
     protected void btnAddItem_Click(object sender, EventArgs e)
     {
         SPListItem objItem = mList.AddItem();
@@ -25,7 +31,7 @@
     <form runat="server">
         <h1><%= HttpUtility.HtmlEncode(mList.Title) %></h1>
         <table border="1">
-            <tr><% foreach (SPField objField in mList.Fields) { %><th title="<%= objField.Id %>"><%= HttpUtility.HtmlEncode(objField.Title) %></th><% } %></tr>
+            <tr><% foreach (SPField objField in mList.Fields) { %><th title="<%= objField.Id %>"><%= HttpUtility.HtmlEncode(objField.Title) %><% if (HasEditor(objField)) { %><br /><a href="/_layouts/FldEditEx.aspx?List=<%= mList.ID %>&amp;Field=<%= HttpUtility.UrlEncode(objField.InternalName) %>">Edit</a><% } %></th><% } %></tr>
             <% foreach (SPListItem objItem in mList.Items) { %>
             <tr><% foreach (SPField objField in mList.Fields) { %><td><%= HttpUtility.HtmlEncode(Convert.ToString(objItem[objField.InternalName])) %></td><% } %></tr>
             <% } %>

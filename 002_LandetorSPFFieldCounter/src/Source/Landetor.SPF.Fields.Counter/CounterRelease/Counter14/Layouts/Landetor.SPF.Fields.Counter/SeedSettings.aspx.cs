@@ -506,6 +506,7 @@ namespace Landetor.SPF.Fields.Counter.Layouts.Landetor.SPF.Fields.Counter
             if (this.spgSeedsList.EditIndex > -1 && Conversion.NullToBoolean(this.GridSeedsData.Rows[this.spgSeedsList.EditIndex][mstr_TblColName_Validated], true) == false)
             {
                 this.GridSeedsData.Rows.RemoveAt(this.spgSeedsList.EditIndex);
+                this.GridSeedsData = this.GridSeedsData;
             }
 
             this.SetGridColumnsReadOnly(false);
