@@ -69,7 +69,7 @@ namespace Landetor.Tests.Host
 
         static Browser AddSchedule(string name)
         {
-            return Click(Connected("ConfigScheduleList.aspx"), "btnAddNew").Post("btnSave", "txtName=" + name, "dtmNextRunDateTime=" + DateTime.Now.AddMinutes(-5).ToString("g", new System.Globalization.CultureInfo(1033)),
+            return Click(Connected("ConfigScheduleList.aspx"), "btnAddNew").Post("btnSave", "txtName=" + name, "dtmNextRunDateTime=" + DateTime.Today.ToString("d", new System.Globalization.CultureInfo(1033)),
                 "ddlFrequencyUnit=0", "txtFrequencyValue=1");
         }
 

@@ -132,6 +132,24 @@ namespace Landetor.Tests.Snapshots
         }
 
         [Fact]
+        public void TheJobQueuesTheInstancesOfADueScheduleAndLeavesTheNextRunOfOneNotYetDue()
+        {
+            var item = Configured();
+            SaveTemplate(item, ScheduleFrequencyUnit.Days, DateTime.Now.AddHours(-1));
+            var due = SnapshotManager.ListSnapshotSchedule(item).Single();
+            due.Enabled = true;
+            SnapshotManager.SaveSnapshotSchedule(item, due);
+            var notDue = new SnapshotSchedule { Name = "Weekly", Description = "Next week", NextRunDateTime = DateTime.Today.AddDays(7), FrequencyUnit = (int)ScheduleFrequencyUnit.Days, FrequencyValue = 1, Enabled = true, CreatedByUserName = "me", CreatedDateTime = DateTime.Now, ModifiedByUserName = "me", ModifiedDateTime = DateTime.Now };
+            SnapshotManager.SaveSnapshotSchedule(item, notDue);
+
+            Farm.Job<SnapshotProcessingJobDefinition>().Execute(Guid.Empty);
+
+            Assert.Equal(DateTime.Today.AddDays(7), SnapshotManager.GetSnapshotSchedule(item, notDue.SnapshotScheduleUID).NextRunDateTime);
+            Assert.Equal(due.NextRunDateTime.AddDays(1), SnapshotManager.GetSnapshotSchedule(item, due.SnapshotScheduleUID).NextRunDateTime);
+            Assert.Equal(3, SnapshotManager.ListSnapshotInstanceLastX(item, 30, false).Count);
+        }
+
+        [Fact]
         public void DisablingTheIndexAndTheDataSetDropsThemFromTheStorageDatabase()
         {
             var item = Configured();

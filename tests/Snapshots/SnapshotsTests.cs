@@ -57,6 +57,16 @@ namespace Landetor.Tests.Snapshots
         }
 
         [Fact]
+        public void StoredValueThatIsNotALicenceLeavesTheProductInItsTrial()
+        {
+            var site = NewFarmWithSnapshots();
+
+            SPFarm.Local.Properties["Landetor.PS.Snapshots_License"] = "anything";
+
+            Assert.Equal(LicenseState.TrialLicense, new LicenseHelper().GetLicenseState(site));
+        }
+
+        [Fact]
         public void ManagedAccountPasswordRoundTrips()
         {
             var credential = new UnSecuredCredential();

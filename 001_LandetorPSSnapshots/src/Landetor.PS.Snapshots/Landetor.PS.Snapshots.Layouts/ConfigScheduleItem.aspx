@@ -22,7 +22,7 @@
     <SharePoint:InputFormControl ID="ifcNextRunDateTime" runat="server" LabelText="Next run">
       <Template_Control>
         <SharePoint:DateTimeControl ID="dtmNextRunDateTime" runat="server" />
-        <asp:CompareValidator ID="vldNextRunDateTime" runat="server" ControlToValidate="dtmNextRunDateTime" Operator="DataTypeCheck" Type="String" ErrorMessage="Enter a valid date." />
+        <asp:CompareValidator ID="vldNextRunDateTime" runat="server" ControlToValidate="dtmNextRunDateTime" Operator="DataTypeCheck" Type="Date" ErrorMessage="Enter a valid date." />
       </Template_Control>
     </SharePoint:InputFormControl>
     <SharePoint:InputFormControl ID="ifcFrequencyUnit" runat="server" LabelText="Frequency">

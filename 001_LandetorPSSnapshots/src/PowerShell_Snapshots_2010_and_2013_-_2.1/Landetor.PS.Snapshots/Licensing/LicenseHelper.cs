@@ -36,7 +36,15 @@ namespace Landetor.PS.Snapshots.Licensing
         {
             if (SPFarm.Local.Properties.ContainsKey(PROPERTY_LICENSE))
             {
-                return LicenseState.FullyLicensed;
+                try
+                {
+                    ReadLicense(Convert.ToString(SPFarm.Local.Properties[PROPERTY_LICENSE]));
+                    return LicenseState.FullyLicensed;
+                }
+                catch (Exception)
+                {
+                    // Not a licence made with the vendor's key for this product and farm: the trial rules apply
+                }
             }
             return TrialDaysRemaining(site) > 0 ? LicenseState.TrialLicense : LicenseState.TrialExpired;
         }

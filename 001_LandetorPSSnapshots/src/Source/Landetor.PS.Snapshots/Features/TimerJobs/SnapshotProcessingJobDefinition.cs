@@ -32,7 +32,14 @@ namespace Landetor.PS.Snapshots.TimerJobs
                         ConfigConnectionItem configConnectionItem = ConfigConnectionItem.Load(site);
                         if (configConnectionItem != null)
                         {
-                            SnapshotManager.ScheduleNewSnapshotInstancesToProcess(configConnectionItem, null);
+                            // Only the schedules whose next run has come queue new instances and move on
+                            foreach (SnapshotSchedule snapshotSchedule in SnapshotManager.ListSnapshotSchedule(configConnectionItem))
+                            {
+                                if (snapshotSchedule.NextRunDateTime <= DateTime.Now)
+                                {
+                                    SnapshotManager.ScheduleNewSnapshotInstancesToProcess(configConnectionItem, snapshotSchedule.SnapshotScheduleUID);
+                                }
+                            }
                             SnapshotManager.ProcessScheduledSnapshotInstances(configConnectionItem, site);
                         }
                     }
