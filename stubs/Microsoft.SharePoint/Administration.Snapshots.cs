@@ -43,10 +43,9 @@ namespace Microsoft.SharePoint.Administration
 
     public class SPHourlySchedule : SPSchedule
     {
-        public int BeginMinute { get; set; }
         public override DateTime NextOccurrence(DateTime lastRun)
         {
-            return lastRun == DateTime.MinValue ? DateTime.Now : lastRun.Date.AddHours(lastRun.Hour + 1).AddMinutes(BeginMinute);
+            return lastRun == DateTime.MinValue ? DateTime.Now : lastRun.Date.AddHours(lastRun.Hour + 1);
         }
     }
 }

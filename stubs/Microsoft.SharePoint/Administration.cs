@@ -10,15 +10,9 @@ namespace Microsoft.SharePoint.Administration
 {
     public class SPUpdatedConcurrencyException : Exception
     {
-        public SPUpdatedConcurrencyException() { }
-        public SPUpdatedConcurrencyException(string message) : base(message) { }
     }
 
-    public enum SPServerRole
-    {
-        Invalid = 0, WebFrontEnd = 1, Application = 2, SingleServer = 3, DistributedCache = 4,
-        Search = 5, Custom = 6, SingleServerFarm = 7, WebFrontEndWithDistributedCache = 8, ApplicationWithSearch = 9
-    }
+    public enum SPServerRole { Invalid = 0, Application = 2, Search = 5, Custom = 6, SingleServerFarm = 7 }
 
     public partial class SPFarm
     {
@@ -108,7 +102,7 @@ namespace Microsoft.SharePoint.Administration
         public override IList<SPSite> Sites { get { return new List<SPSite> { SPFarm.Local.AdministrationSite }; } }
     }
 
-    public enum SPJobLockType { None = 0, ContentDatabase = 1, Job = 2 }
+    public enum SPJobLockType { None = 0, Job = 2 }
 
     public abstract class SPSchedule
     {
@@ -125,10 +119,9 @@ namespace Microsoft.SharePoint.Administration
 
     public class SPDailySchedule : SPSchedule
     {
-        public int BeginHour { get; set; }
         public override DateTime NextOccurrence(DateTime lastRun)
         {
-            return lastRun == DateTime.MinValue ? DateTime.Now : lastRun.Date.AddDays(1).AddHours(BeginHour);
+            return lastRun == DateTime.MinValue ? DateTime.Now : lastRun.Date.AddDays(1);
         }
     }
 
@@ -141,7 +134,6 @@ namespace Microsoft.SharePoint.Administration
             Name = name;
             Service = service;
             Server = server;
-            LockType = lockType;
         }
 
         public Guid Id { get; } = Guid.NewGuid();
@@ -149,7 +141,6 @@ namespace Microsoft.SharePoint.Administration
         public string Title { get; set; }
         public SPService Service { get; }
         public SPServer Server { get; }
-        public SPJobLockType LockType { get; }
         public SPSchedule Schedule { get; set; }
         public DateTime LastRunTime { get; set; } = DateTime.MinValue;
 
@@ -179,8 +170,8 @@ namespace Microsoft.SharePoint.Administration
         }
     }
 
-    public enum TraceSeverity { None = 0, Verbose = 5, Medium = 50, High = 20, Monitorable = 15, Unexpected = 10 }
-    public enum EventSeverity { None = 0, Information = 80, Warning = 50, Error = 40 }
+    public enum TraceSeverity { Verbose = 5, Unexpected = 10 }
+    public enum EventSeverity { Information = 80, Warning = 50, Error = 40 }
 
     public class SPDiagnosticsCategory
     {

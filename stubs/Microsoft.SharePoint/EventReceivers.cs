@@ -9,7 +9,7 @@ namespace Microsoft.SharePoint
 {
     public enum SPEventReceiverType { ItemAdding = 1, ItemAdded = 10001 }
 
-    public enum SPEventReceiverSynchronization { Default = 0, Synchronous = 1, Asynchronous = 2 }
+    public enum SPEventReceiverSynchronization { Synchronous = 1 }
 
     public class SPEventReceiverDefinition
     {

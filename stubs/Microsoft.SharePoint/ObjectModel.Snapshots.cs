@@ -7,7 +7,7 @@ using System.Collections.Generic;
 
 namespace Microsoft.SharePoint
 {
-    public enum SPRichTextMode { Compatible = 0, FullHtml = 1, HtmlAsXml = 2 }
+    public enum SPRichTextMode { FullHtml = 1 }
 
     public class SPRegionalSettings
     {

@@ -18,7 +18,7 @@ namespace Microsoft.SharePoint
         public static readonly Guid ID = new Guid("7b1e9a3c-0d52-4c61-a5f4-3f1c2e9d0a12");
     }
 
-    public enum SPFieldType { Invalid = 0, Integer = 1, Text = 2, Note = 3, DateTime = 4, Counter = 5, Boolean = 8, Number = 9, Guid = 14 }
+    public enum SPFieldType { Text = 2, Note = 3, DateTime = 4, Counter = 5, Boolean = 8, Number = 9 }
 
     public enum SPListTemplateType { GenericList = 100 }
 
@@ -141,7 +141,7 @@ namespace Microsoft.SharePoint
         public Guid Add(string title, string description, SPListTemplateType templateType)
         {
             if (TryGetList(title) != null) throw new SPException(string.Format("A list, survey, discussion board, or document library with the specified title already exists in this Web site.  Please choose another title."));
-            var list = new SPList(Web, title, description);
+            var list = new SPList(Web, title);
             lock (mLists) { mLists.Add(list); }
             return list.ID;
         }
@@ -165,11 +165,10 @@ namespace Microsoft.SharePoint
         internal readonly List<Dictionary<string, object>> mRows = new List<Dictionary<string, object>>();
         int mLastID;
 
-        internal SPList(SPWeb web, string title, string description)
+        internal SPList(SPWeb web, string title)
         {
             ParentWeb = web;
             Title = title;
-            Description = description;
             Fields = new SPFieldCollection(this);
             Fields.AddBuiltIn(new SPField(Fields, "Title") { Id = SPBuiltInFieldId.Title, Type = SPFieldType.Text });
             Fields.AddBuiltIn(new SPField(Fields, "ID") { Id = SPBuiltInFieldId.ID, Type = SPFieldType.Counter });
@@ -177,12 +176,10 @@ namespace Microsoft.SharePoint
 
         public Guid ID { get; } = Guid.NewGuid();
         public string Title { get; set; }
-        public string Description { get; set; }
         public bool Hidden { get; set; }
         public bool EnableVersioning { get; set; }
         public SPWeb ParentWeb { get; }
         public SPFieldCollection Fields { get; }
-        public int ItemCount { get { lock (mRows) { return mRows.Count; } } }
 
         public SPListItemCollection Items { get { return GetItems(new SPQuery()); } }
 
@@ -242,11 +239,6 @@ namespace Microsoft.SharePoint
                     mRows[index] = new Dictionary<string, object>(item.Values);
                 }
             }
-        }
-
-        internal void Remove(int id)
-        {
-            lock (mRows) { mRows.RemoveAll(r => (int)r["ID"] == id); }
         }
 
         public void Update() { }
@@ -352,8 +344,6 @@ namespace Microsoft.SharePoint
         }
 
         public virtual void Update() { if (ID == 0) ParentList.Add(this); else ParentList.Save(this); }
-
-        public void Delete() { ParentList.Remove(ID); }
     }
 
     public class SPListItemCollection : IEnumerable

@@ -1,7 +1,6 @@
 // Stand-in for SharePoint's webs of a site collection and their property bags (Microsoft.SharePoint):
-// SPSite.AllWebs / OpenWeb(Guid), SPWeb.Properties; the subwebs hang off the site's root web, shared by every SPSite instance.
+// SPSite.AllWebs / OpenWeb(Guid), SPWeb.Properties; a site collection's webs are its root web.
 using System;
-using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
 
@@ -18,8 +17,6 @@ namespace Microsoft.SharePoint
 
     public partial class SPWeb
     {
-        internal readonly List<SPWeb> mWebs = new List<SPWeb>();
-
         public SPPropertyBag Properties { get; } = new SPPropertyBag();
     }
 
@@ -40,19 +37,12 @@ namespace Microsoft.SharePoint
         {
             get
             {
-                lock (mRootWeb.mWebs)
+                if (mRootWeb.ID != id)
                 {
-                    return new[] { mRootWeb }.Concat(mRootWeb.mWebs).FirstOrDefault(w => w.ID == id) ?? throw new System.IO.FileNotFoundException("There is no Web named \"" + id + "\".");
+                    throw new System.IO.FileNotFoundException("There is no Web named \"" + id + "\".");
                 }
+                return mRootWeb;
             }
-        }
-
-        /// <summary>Creates a subweb of the site collection (provisioning).</summary>
-        public SPWeb Add(string strWebUrl)
-        {
-            var web = new SPWeb(mRootWeb.Site, strWebUrl);
-            lock (mRootWeb.mWebs) { mRootWeb.mWebs.Add(web); }
-            return web;
         }
     }
 }

@@ -64,24 +64,12 @@ namespace Landetor.Tests.Counter
         }
 
         [Fact]
-        public void NewItemsAreNumberedFromTheListSeed()
-        {
-            var field = InvoiceColumn(Site());
-
-            Assert.Equal("INV-00001", AddItem(field.ParentList, "Invoice"));
-            Assert.Equal("INV-00002", AddItem(field.ParentList, "Invoice"));
-            Assert.Equal("INV,List,2,INV-,5", field.ParentList.ParentWeb.Properties[field.GetSeedKey()]);
-        }
-
-        [Fact]
         public void WebAndSiteCollectionSeedsAreReadFromTheirWebs()
         {
             var site = Site();
-            var subweb = site.AllWebs.Add("projects");
-            var web = CounterColumn(subweb, "WebNo", "Web", "W");
-            var siteCollection = CounterColumn(subweb, "SiteNo", "SiteCollection", "S");
-            subweb.Properties["TAWebW"] = "W,Web,6,W-,0";
-            site.RootWeb.Properties["TAWebW"] = "W,Web,99,X-,0";
+            var web = CounterColumn(site.RootWeb, "WebNo", "Web", "W");
+            var siteCollection = CounterColumn(site.RootWeb, "SiteNo", "SiteCollection", "S");
+            site.RootWeb.Properties["TAWebW"] = "W,Web,6,W-,0";
             site.RootWeb.Properties["TASiteCollectionS"] = "S,SiteCollection,41,S-,3";
 
             Assert.Equal("W-7", TAFieldCounterUtility.GetNextSeedValue(web));

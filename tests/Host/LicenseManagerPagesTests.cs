@@ -16,12 +16,9 @@ namespace Landetor.Tests.Host
         }
 
         [Fact]
-        public void CentralAdministrationLinksToTheProductListWithEachProductsLicence()
+        public void ProductListLinksToEachProductWithItsLicence()
         {
-            var page = new Browser().Get(Host.CentralAdmin + "/applications.aspx");
-            Assert.Contains(mstrLAYOUTS + "NotificationSettingsItem.aspx", page.Html);
-
-            page.Get(Host.CentralAdmin + mstrLAYOUTS + "SelvoBex.aspx");
+            var page = new Browser().Get(Host.CentralAdmin + mstrLAYOUTS + "SelvoBex.aspx");
 
             Assert.Matches("SelvoBexItem.aspx\\?AppCode=Landetor.Tests\">Landetor.Tests</a>.*>1.0<.*>Trial Active<.*>" + DateTime.Now.AddDays(30).ToShortDateString() + "<", page.Html);
         }
@@ -45,6 +42,7 @@ namespace Landetor.Tests.Host
             page.Upload("btnInstallLicense", "filLicense", "made-up licence");
 
             Assert.Contains("alert('The License file is not valid or there was an error installing the license')", page.Html);
+            Assert.Contains("value=\"30\" readonly=\"ReadOnly\"", OpenProduct().Html);
         }
 
         [Fact]

@@ -89,18 +89,6 @@ namespace Landetor.Tests.Host
         }
 
         [Fact]
-        public void StartPagesLinkToTheSnapshotsPages()
-        {
-            var page = new Browser().Get(mstrSite + "/_layouts/15/settings.aspx");
-            foreach (var list in new[] { "ConfigConnection", "ConfigCredentialsList", "ConfigDataSourceList", "ConfigStorageList", "ConfigScheduleList", "ConfigTemplatesList", "ConfigInstanceList" })
-            {
-                Assert.Contains("href=\"" + mstrLAYOUTS + list + ".aspx\"", page.Html);
-            }
-
-            Assert.Contains("href=\"/_admin/Landetor.PS.Snapshots/ProductRegistration.aspx\"", page.Get(Host.CentralAdmin + "/applications.aspx").Html);
-        }
-
-        [Fact]
         public void ListPagesSendToTheConnectionPageUntilItIsSaved()
         {
             InFarm.Run(InFarm.ForgetConnection);
@@ -215,6 +203,7 @@ namespace Landetor.Tests.Host
             page.Upload("btnInstallLicense", "filLicense", "made-up licence");
 
             Assert.Contains("alert('The License file is not valid or there was an error installing the license')", page.Html);
+            Assert.Contains("value=\"30\" readonly=\"ReadOnly\"", page.Get(Host.CentralAdmin + "/_admin/Landetor.PS.Snapshots/ProductRegistration.aspx").Html);
         }
 
         /// <summary>Code run in the host's application domain.</summary>

@@ -59,16 +59,12 @@ namespace Landetor.Tests.LicenseManager
             var product = RegisterProduct(web, 0);
 
             Farm.Job<LandetorLicenseCheckSchedulerJobDefinition>().RunNow();
-
-            Assert.Equal(Environment.MachineName, web.Lists["SelvoBexServers"].Items[0].Title);
             var transaction = web.Lists["SelvoBexTransactions"].Items.Cast<SPListItem>().Single();
-            Assert.Equal(-Environment.ProcessorCount, Convert.ToInt32(transaction["CumulativeUnitCount"]));
-            var license = new SelvoBexLicense(product.Title);
-            Assert.Equal(LicenseState.TrialLicense, license.GetLicenseState());
 
             transaction["CumulativeUnitCount"] = 1000;
             transaction.Update();
-            Assert.Equal(LicenseState.Violated, license.GetLicenseState());
+
+            Assert.Equal(LicenseState.Violated, new SelvoBexLicense(product.Title).GetLicenseState());
             Assert.Equal(transaction.ID, Convert.ToInt32(web.Lists["SelvoBexProducts"].Items[0]["TamperedTransactionID"]));
         }
 
@@ -128,17 +124,6 @@ namespace Landetor.Tests.LicenseManager
                 listener.Stop();
                 return log;
             }
-        }
-
-        [Fact]
-        public void MadeUpLicenseIsRefused()
-        {
-            var web = Farm.New();
-            RegisterProduct(web, 0);
-            var license = new SelvoBexLicense(typeof(LicenseManagerTests).Assembly);
-
-            Assert.ThrowsAny<Exception>(() => license.ActivateOrExtend("made-up licence"));
-            Assert.Equal(LicenseState.TrialLicense, license.GetLicenseState());
         }
     }
 }

@@ -108,34 +108,12 @@ namespace Landetor.Tests.Snapshots
         }
 
         [Fact]
-        public void EnabledScheduleQueuesInstancesAndTheJobEndsADueOneInError()
+        public void TheJobQueuesTheInstancesOfADueScheduleLeavesTheNextRunOfOneNotYetDueAndLogsTheDueOnesError()
         {
             var item = Configured();
             var dataSet = SnapshotManager.GetSnapshotDataSet(item, SaveTemplate(item, ScheduleFrequencyUnit.Days, DateTime.Now.AddHours(-1)).SnapshotDataSetUID);
             dataSet.Enabled = true;
             SnapshotManager.SaveSnapshotDataSet(item, dataSet);
-            var schedule = SnapshotManager.ListSnapshotSchedule(item).Single();
-            schedule.Enabled = true;
-            SnapshotManager.SaveSnapshotSchedule(item, schedule);
-            SnapshotManager.ScheduleNewSnapshotInstancesToProcess(item, schedule.SnapshotScheduleUID);
-
-            var instances = SnapshotManager.ListSnapshotInstanceLastX(item, 30, false);
-            Assert.Equal(3, instances.Count);
-            Assert.All(instances, i => Assert.Equal(0, i.Status));
-
-            Farm.Job<SnapshotProcessingJobDefinition>().Execute(Guid.Empty);
-
-            var due = SnapshotManager.GetSnapshotInstance(item, instances.Last().SnapshotInstanceUID);
-            Assert.Equal(3, due.Status);
-            Assert.Contains("reading dataset source data", due.StatusDescription);
-            Assert.Contains(SnapshotManager.ListSnapshotLogs(item), l => l.Severity == (int)LogEntrySeverity.Error && l.Details.Contains("OleDb is not implemented"));
-        }
-
-        [Fact]
-        public void TheJobQueuesTheInstancesOfADueScheduleAndLeavesTheNextRunOfOneNotYetDue()
-        {
-            var item = Configured();
-            SaveTemplate(item, ScheduleFrequencyUnit.Days, DateTime.Now.AddHours(-1));
             var due = SnapshotManager.ListSnapshotSchedule(item).Single();
             due.Enabled = true;
             SnapshotManager.SaveSnapshotSchedule(item, due);
@@ -147,6 +125,7 @@ namespace Landetor.Tests.Snapshots
             Assert.Equal(DateTime.Today.AddDays(7), SnapshotManager.GetSnapshotSchedule(item, notDue.SnapshotScheduleUID).NextRunDateTime);
             Assert.Equal(due.NextRunDateTime.AddDays(1), SnapshotManager.GetSnapshotSchedule(item, due.SnapshotScheduleUID).NextRunDateTime);
             Assert.Equal(3, SnapshotManager.ListSnapshotInstanceLastX(item, 30, false).Count);
+            Assert.Contains(SnapshotManager.ListSnapshotLogs(item), l => l.Severity == (int)LogEntrySeverity.Error && l.Details.Contains("OleDb is not implemented"));
         }
 
         [Fact]

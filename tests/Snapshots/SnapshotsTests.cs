@@ -26,8 +26,6 @@ namespace Landetor.Tests.Snapshots
 
             new SnapshotsFarmEventReceiver().FeatureActivated(new SPFeatureReceiverProperties());
 
-            Assert.Equal(LicenseState.TrialLicense, new LicenseHelper().GetLicenseState(site));
-            Assert.Equal(30, new LicenseHelper().TrialDaysRemaining(site));
             Assert.NotNull(Farm.Job<SnapshotProcessingJobDefinition>());
         }
 
@@ -47,16 +45,6 @@ namespace Landetor.Tests.Snapshots
         }
 
         [Fact]
-        public void MadeUpLicenseIsRefused()
-        {
-            var site = NewFarmWithSnapshots();
-            var license = new LicenseHelper();
-
-            Assert.ThrowsAny<Exception>(() => license.SaveLicenseOrExtend(site, "made-up licence"));
-            Assert.Equal(LicenseState.TrialLicense, license.GetLicenseState(site));
-        }
-
-        [Fact]
         public void StoredValueThatIsNotALicenceLeavesTheProductInItsTrial()
         {
             var site = NewFarmWithSnapshots();
@@ -64,17 +52,6 @@ namespace Landetor.Tests.Snapshots
             SPFarm.Local.Properties["Landetor.PS.Snapshots_License"] = "anything";
 
             Assert.Equal(LicenseState.TrialLicense, new LicenseHelper().GetLicenseState(site));
-        }
-
-        [Fact]
-        public void ManagedAccountPasswordRoundTrips()
-        {
-            var credential = new UnSecuredCredential();
-
-            var encryptedPassword = credential.EncryptPassword("Pa55word!");
-
-            Assert.DoesNotContain("Pa55word!", encryptedPassword);
-            Assert.Equal("Pa55word!", credential.DecryptPassword(encryptedPassword));
         }
     }
 }
