@@ -43,11 +43,8 @@ namespace SqlServerStandIn
             mobjCon.Open();
             Database = vstrDatabase;
             Run("CREATE TABLE IF NOT EXISTS __fk(name, child, ccols, parent, pcols)");
-            Run("CREATE TEMP TABLE sys_databases(name TEXT COLLATE NOCASE, database_id INT)");
             Run("CREATE TEMP VIEW sys_objects AS SELECT OBJECT_ID(name) AS object_id, name, 'U' AS type, 'USER_TABLE' AS type_desc, 1 AS schema_id FROM main.sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite%' AND name <> '__fk'");
-            Run("CREATE TEMP VIEW sys_tables AS SELECT * FROM sys_objects");
             Run("CREATE TEMP VIEW sys_indexes AS SELECT OBJECT_ID(tbl_name) AS object_id, name, 2 AS type, 'NONCLUSTERED' AS type_desc FROM main.sqlite_master WHERE type = 'index' AND name NOT LIKE 'sqlite%'");
-            Run("CREATE TEMP VIEW sys_schemas AS SELECT 'dbo' AS name, 1 AS schema_id");
         }
 
         /// <summary>Connection reset (pooled SqlConnection reused): roll back and go back to the login database.</summary>
@@ -79,8 +76,6 @@ namespace SqlServerStandIn
             mblnRegistered = true;
             SqliteFunction.RegisterFunction(typeof(ObjectIdFunction));
             SqliteFunction.RegisterFunction(typeof(DbIdFunction));
-            SqliteFunction.RegisterFunction(typeof(GetDateFunction));
-            SqliteFunction.RegisterFunction(typeof(NewIdFunction));
         }
 
         [SqliteFunction(Name = "OBJECT_ID", Arguments = 1, FuncType = FunctionType.Scalar)]
@@ -106,18 +101,6 @@ namespace SqlServerStandIn
                 List<string> objNames = DatabaseNames();
                 return (long)objNames.FindIndex(n => n.Equals(args[0].ToString(), StringComparison.OrdinalIgnoreCase)) + 1;
             }
-        }
-
-        [SqliteFunction(Name = "GETDATE", Arguments = 0, FuncType = FunctionType.Scalar)]
-        private class GetDateFunction : SqliteFunction
-        {
-            public override object Invoke(object[] args) { return ToSqlite(DateTime.Now); }
-        }
-
-        [SqliteFunction(Name = "NEWID", Arguments = 0, FuncType = FunctionType.Scalar)]
-        private class NewIdFunction : SqliteFunction
-        {
-            public override object Invoke(object[] args) { return ToSqlite(Guid.NewGuid()); }
         }
 
         private static List<string> DatabaseNames()
@@ -233,7 +216,7 @@ namespace SqlServerStandIn
 
         private static bool StartsStatement(string vstrPiece, string vstrRest)
         {
-            Match m = Regex.Match(vstrRest, @"^\s*(CREATE|ALTER|DROP|USE|IF|INSERT|DELETE|UPDATE|EXEC|EXECUTE|DECLARE|PRINT|GRANT|BEGIN|COMMIT|ROLLBACK|SET|SELECT|GO)\b", I);
+            Match m = Regex.Match(vstrRest, @"^\s*(CREATE|ALTER|DROP|USE|IF|INSERT|DELETE|UPDATE|EXEC|EXECUTE|DECLARE|GRANT|SET|SELECT|GO)\b", I);
             if (!m.Success || vstrPiece.Length == 0) return false;
             string strKeyword = m.Groups[1].Value.ToUpperInvariant(), strFirst = Regex.Match(vstrPiece, @"^\w+").Value.ToUpperInvariant();
             if (strFirst == "IF" && ConditionEnd(vstrPiece) >= vstrPiece.Length - 1) return false;
@@ -259,7 +242,6 @@ namespace SqlServerStandIn
 
         private StmtResult ExecuteOne(string s, List<KeyValuePair<string, object>> vobjParams)
         {
-            s = Regex.Replace(s, @"\bmaster\s*\.\s*dbo\s*\.\s*sysdatabases\b", "sys_databases", I);
             s = Regex.Replace(s, @"\bsys\s*\.\s*(\w+)", "sys_$1", I);
             s = Regex.Replace(s, @"(\[dbo\]|\bdbo)\s*\.\s*", "", I);
             s = Regex.Replace(s, @"(?<![\w'])N'", "'");
@@ -280,14 +262,10 @@ namespace SqlServerStandIn
                 new SqliteBackend(strDatabase).Dispose();
                 return new StmtResult();
             }
-            if ((m = Regex.Match(s, @"^DROP\s+DATABASE\s+" + N, I)).Success)
+            if (Regex.IsMatch(s, @"^SET\s", I))
             {
-                string strDatabase = Unquote(m.Groups[1].Value);
-                if (!Exists(strDatabase)) return new StmtResult { ErrorNumber = 3701, ErrorMessage = string.Format("Cannot drop the database '{0}', because it does not exist or you do not have permission.", strDatabase) };
-                File.Delete(FileOf(strDatabase));
                 return new StmtResult();
             }
-            if (Regex.IsMatch(s, @"^(SET|PRINT)\s|^ALTER\s+TABLE\s+\S+\s+(WITH\s+)?(NO)?CHECK\s+CONSTRAINT", I)) return new StmtResult();
             if ((m = Regex.Match(s, @"^IF\s+(NOT\s+)?EXISTS\s*\(", I)).Success)
             {
                 int intEnd = ConditionEnd(s);
@@ -301,12 +279,7 @@ namespace SqlServerStandIn
                 Run("INSERT INTO __fk VALUES (@a0, @a1, @a2, @a3, @a4)", Unquote(m.Groups[2].Value), Unquote(m.Groups[1].Value), m.Groups[3].Value, Unquote(m.Groups[4].Value), m.Groups[5].Value);
                 return new StmtResult();
             }
-            if ((m = Regex.Match(s, @"^ALTER\s+TABLE\s+" + N + @"\s+(?:WITH\s+(?:NO)?CHECK\s+)?ADD\s+CONSTRAINT\s+" + N + @"\s+(?:PRIMARY\s+KEY|UNIQUE)\s*(?:NON)?(?:CLUSTERED)?\s*\(([^)]*)\)", I)).Success)
-                s = string.Format("CREATE UNIQUE INDEX {0} ON {1} ({2})", m.Groups[2].Value, m.Groups[1].Value, m.Groups[3].Value);
-            if (Regex.IsMatch(s, @"^BEGIN\s+TRAN", I)) s = "BEGIN IMMEDIATE";
-            else if (Regex.IsMatch(s, @"^COMMIT(\s+TRAN\w*)?\s*$", I)) s = "COMMIT";
-            else if (Regex.IsMatch(s, @"^ROLLBACK(\s+TRAN\w*)?\s*$", I)) s = "ROLLBACK";
-            else if ((m = Regex.Match(s, @"^CREATE\s+TABLE\s+" + N, I)).Success)
+            if ((m = Regex.Match(s, @"^CREATE\s+TABLE\s+" + N, I)).Success)
             {
                 StmtResult objCreated = Query(Ddl(s, true), vobjParams);
                 foreach (Match f in Regex.Matches(s, @"CONSTRAINT\s+" + N + @"\s+FOREIGN\s+KEY\s*\(([^)]*)\)\s*REFERENCES\s+" + N + @"\s*\(([^)]*)\)", I))
@@ -323,12 +296,6 @@ namespace SqlServerStandIn
             }
             else if ((m = Regex.Match(s, @"^SELECT\s+(DISTINCT\s+)?TOP\s*(?:\(\s*([^)]+?)\s*\)|(\d+))\s*", I)).Success)
                 s = "SELECT " + m.Groups[1].Value + s.Substring(m.Length) + " LIMIT " + m.Groups[2].Value + m.Groups[3].Value;
-            if (s.IndexOf("sys_databases", StringComparison.OrdinalIgnoreCase) >= 0)
-            {
-                Run("DELETE FROM temp.sys_databases");
-                List<string> objNames = DatabaseNames();
-                for (int i = 0; i < objNames.Count; i++) Run("INSERT INTO temp.sys_databases VALUES (@a0, @a1)", objNames[i], i + 1);
-            }
             if ((m = Regex.Match(s, @"^(INSERT\s+INTO|UPDATE|DELETE\s+FROM|DELETE)\s+" + N, I)).Success) return Modify(s, vobjParams, m.Groups[1].Value.Split(' ')[0].ToUpperInvariant(), Unquote(m.Groups[2].Value));
             return Query(s, vobjParams);
         }

@@ -14,8 +14,6 @@ namespace SqlServerStandIn
     public static class TdsServer
     {
         #region Fields
-        private static TcpListener mobjListener;
-        private static readonly List<TcpClient> mobjClients = new List<TcpClient>();
         internal static string DataFolder, Login, Password;
         #endregion
 
@@ -25,7 +23,7 @@ namespace SqlServerStandIn
             DataFolder = vstrDataFolder; Login = vstrLogin; Password = vstrPassword;
             Directory.CreateDirectory(vstrDataFolder);
             SqliteBackend.RegisterFunctions();
-            TcpListener objListener = mobjListener = new TcpListener(IPAddress.Loopback, vintPort);
+            TcpListener objListener = new TcpListener(IPAddress.Loopback, vintPort);
             objListener.Start();
             new Thread(() =>
             {
@@ -34,20 +32,12 @@ namespace SqlServerStandIn
                     while (true)
                     {
                         TcpClient objClient = objListener.AcceptTcpClient();
-                        lock (mobjClients) mobjClients.Add(objClient);
                         new Thread(() => new TdsSession(objClient).Run()) { IsBackground = true }.Start();
                     }
                 }
                 catch (Exception) { }
             }) { IsBackground = true }.Start();
             return ((IPEndPoint)objListener.LocalEndpoint).Port;
-        }
-
-        public static void Stop()
-        {
-            if (mobjListener != null) mobjListener.Stop();
-            mobjListener = null;
-            lock (mobjClients) { foreach (TcpClient objClient in mobjClients) objClient.Close(); mobjClients.Clear(); }
         }
     }
 
