@@ -40,7 +40,10 @@ namespace Microsoft.SharePoint.WebControls
             set
             {
                 Text = value == DateTime.MinValue ? string.Empty : value.ToString("d", CultureInfo.GetCultureInfo(LocaleId));
-                TimeOfDay = value.TimeOfDay;
+                if (!DateOnly)
+                {
+                    TimeOfDay = value.TimeOfDay;
+                }
             }
         }
 
