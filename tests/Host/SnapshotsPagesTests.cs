@@ -34,6 +34,13 @@ namespace Landetor.Tests.Host
             return page.Get(WebUtility.HtmlDecode(Regex.Match(page.Html, "\\$" + button + "\"[^>]*location.href = &#39;(.*?)&#39;").Groups[1].Value));
         }
 
+        /// <summary>Runs the Snapshots timer job now, from Central Administration's job definitions.</summary>
+        static void RunNow()
+        {
+            var jobs = new Browser().Get(Host.CentralAdmin + "/_admin/ServiceJobDefinitions.aspx");
+            jobs.Post(Regex.Match(jobs.Html, "Landetor Project Server Snapshots<.*?name=\"([^\"]+)\"", RegexOptions.Singleline).Groups[1].Value);
+        }
+
         static Browser Follow(Browser page, string text)
         {
             return page.Get(WebUtility.HtmlDecode(Regex.Match(page.Html, "href=\"([^\"]*)\">" + text + "</a>").Groups[1].Value));
@@ -179,9 +186,26 @@ namespace Landetor.Tests.Host
             Follow(Open("ConfigScheduleList.aspx"), schedule).Post("btnEnable");
 
             Assert.Matches(">" + template + "<.*>Scheduled<", Regex.Replace(Open("ConfigInstanceList.aspx").Html, "\\s+", " "));
-            var jobs = new Browser().Get(Host.CentralAdmin + "/_admin/ServiceJobDefinitions.aspx");
-            jobs.Post(Regex.Match(jobs.Html, "Landetor Project Server Snapshots<.*?name=\"([^\"]+)\"", RegexOptions.Singleline).Groups[1].Value);
+            RunNow();
             Assert.Matches(">" + template + "<.*>Error<", Regex.Replace(Open("ConfigInstanceList.aspx").Html, "\\s+", " "));
+        }
+
+        [Fact]
+        public void InstanceNameOpensItsLogWithItsOwnEntriesOnly()
+        {
+            string template = Name("Template"), schedule = Name("Schedule"), other = Name("Template"), otherSchedule = Name("Schedule");
+            AddTemplateWithDataSet(template, schedule).Post("btnEnable");
+            Follow(Follow(Open("ConfigTemplatesList.aspx"), template), "Projects").Post("btnEnable");
+            AddTemplateWithDataSet(other, otherSchedule).Post("btnEnable");
+            Follow(Open("ConfigScheduleList.aspx"), schedule).Post("btnEnable");
+            Follow(Open("ConfigScheduleList.aspx"), otherSchedule).Post("btnEnable");
+            RunNow();
+
+            var page = Follow(Open("ConfigInstanceList.aspx"), template + " : [^<]*");
+
+            Assert.Matches(">Error<.*>Error<.*>An error occurred reading dataset source data. DataSet Name = &#39;Projects&#39;<.*OleDb", Regex.Replace(page.Html, "\\s+", " "));
+            Assert.Contains("Creating Snapshot for SnapshotInstance &#39;" + template, page.Html);
+            Assert.DoesNotContain(other, page.Html);
         }
 
         [Fact]
