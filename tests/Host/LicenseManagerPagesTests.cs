@@ -61,6 +61,8 @@ namespace Landetor.Tests.Host
             var url = Host.CentralAdmin + mstrLAYOUTS + "NotificationSettingsItem.aspx";
             var page = new Browser().Get(url).Post(null, "__EVENTTARGET=chkEnableExpiryNotifications", "chkEnableExpiryNotifications=on");
 
+            page.Post("btnSave", "txtSMTPServer=", "txtDaysBeforeNotification=seven");
+            Assert.EndsWith("/NotificationSettingsItem.aspx", page.Url);
             page.Post("btnSave", "txtSMTPServer=mail.example.test", "txtDaysBeforeNotification=7");
 
             Assert.EndsWith("/applications.aspx", page.Url);

@@ -15,7 +15,10 @@ namespace Landetor.SPF.LicenseManager.Features.LicenseManagerFarm
         {
             SPSecurity.RunWithElevatedPrivileges(delegate
             {
-                ActivationHelper.EnsureLicenseManagerLists(SPAdministrationWebApplication.Local.Sites[0]);
+                using (var site = SPAdministrationWebApplication.Local.Sites[0])
+                {
+                    ActivationHelper.EnsureLicenseManagerLists(site);
+                }
 
                 new LandetorLicenseCheckSchedulerJobDefinition(SPWebService.AdministrationService, SPServer.Local) { Schedule = new SPDailySchedule() }.Update();
                 new LandetorLicenseNotificationJobDefinition(SPWebService.AdministrationService, SPServer.Local) { Schedule = new SPDailySchedule() }.Update();

@@ -87,6 +87,11 @@ namespace Landetor.SPF.LicenseManager.Layouts.Landetor.SPF.LicenseManager
 
         protected void btnSave_Click(object sender, EventArgs e)
         {
+            if (!Page.IsValid)
+            {
+                return;
+            }
+
             mSettingsData.SendSelvoBexExpiryNotification = chkEnableSelvoBexNotify.Checked;
             mSettingsData.SendExpiryNotifications = chkEnableExpiryNotifications.Checked;
             mSettingsData.SMTPServerName = txtSMTPServer.Text;

@@ -21,6 +21,7 @@ namespace Landetor.SPF.LicenseManager.Layouts.Landetor.SPF.LicenseManager
         private void productsGrid_PageIndexChanging(object sender, System.Web.UI.WebControls.GridViewPageEventArgs e)
         {
             productsGrid.PageIndex = e.NewPageIndex;
+            WriteProductsList();
         }
 
         private void productsGrid_RowDataBound(object sender, System.Web.UI.WebControls.GridViewRowEventArgs e)

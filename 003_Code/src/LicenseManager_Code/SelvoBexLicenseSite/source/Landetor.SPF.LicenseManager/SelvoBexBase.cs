@@ -14,7 +14,10 @@ namespace Landetor.SPF.LicenseManager
 	{
 		protected static SPSite GetCentralAdminSite()
 		{
-			return new SPSite(SPAdministrationWebApplication.Local.Sites[0].ID);
+			using (var site = SPAdministrationWebApplication.Local.Sites[0])
+			{
+				return new SPSite(site.ID);
+			}
 		}
 
 
