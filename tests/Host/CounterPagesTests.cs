@@ -72,12 +72,12 @@ namespace Landetor.Tests.Host
         [Fact]
         public void ItemsAddedOnTheItemsPageAreNumberedFromTheColumnsSeedAndFollowItsEditedNextValue()
         {
-            var page = CounterColumn("Order", "SO", "SO-", "2");
+            var page = CounterColumn("Order", "S&O", "SO-", "2");
             page.Post("btnAddItem", "txtTitle=first").Post("btnAddItem", "txtTitle=second");
             Assert.Matches(">first<.*?>SO-01<.*>second<.*?>SO-02<", Regex.Replace(page.Html, "\\s", ""));
 
             var seeds = Seeds();
-            Update(Click(seeds, Regex.Match(seeds.Html, "name=\"([^\"]+)\" src=\"/_layouts/images/edititem.gif\"(?:(?!</tr>).)*>SO<", RegexOptions.Singleline).Groups[1].Value), "Next Value=10").Post("btnSave");
+            Update(Click(seeds, Regex.Match(seeds.Html, "name=\"([^\"]+)\" src=\"/_layouts/images/edititem.gif\"(?:(?!</tr>).)*>S&amp;O<", RegexOptions.Singleline).Groups[1].Value), "Next Value=10").Post("btnSave");
 
             page.Get(Host.Site + "/_layouts/15/ListItems.aspx?List=" + mstrList).Post("btnAddItem", "txtTitle=third");
             Assert.Matches(">third<.*?>SO-10<", Regex.Replace(page.Html, "\\s", ""));

@@ -51,7 +51,7 @@ namespace Landetor.SPF.Fields.Counter
         private static Dictionary<string, string> CustomPropertiesForNewFields = new Dictionary<string, string>();
 
         private Dictionary<string, string> CustomProperties = new Dictionary<string, string>();
-        private static System.Threading.Mutex mobjMethodLocker;
+        private static System.Threading.Mutex mobjMethodLocker = new System.Threading.Mutex();
 
         private bool _IsNew;
         private string mstrJSLinkUrl = "~site/_layouts/15/Landetor.SPF.Fields.Counter/jquery-1.11.2.min.js|~site/_layouts/15/Landetor.SPF.Fields.Counter/TAFieldCounter.js";
@@ -256,14 +256,15 @@ namespace Landetor.SPF.Fields.Counter
 
                             if (SPContext.Current.Web != null)
                             {
-                                SPContext.Current.Web.AllowUnsafeUpdates = true;
+                                SPContext.Current.Web.AllowUnsafeUpdates = false;
                             }
                         }
                     });
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                ULSLoggingService.LogError(ex.ToString());
             }
         }
         #endregion
@@ -327,7 +328,10 @@ namespace Landetor.SPF.Fields.Counter
         {
             if (this.IsNew)
             {
-                CustomPropertiesForNewFields[this.GetCacheKey(propertyName)] = Conversion.NullToString(propertyValue, string.Empty);
+                lock (CustomPropertiesForNewFields)
+                {
+                    CustomPropertiesForNewFields[this.GetCacheKey(propertyName)] = Conversion.NullToString(propertyValue, string.Empty);
+                }
             }
             this.CustomProperties[propertyName] = Conversion.NullToString(propertyValue, string.Empty);
         }
@@ -336,12 +340,15 @@ namespace Landetor.SPF.Fields.Counter
         {
             if (!this.IsNew)
             {
-                if (CustomPropertiesForNewFields.ContainsKey(this.GetCacheKey(propertyName)))
+                lock (CustomPropertiesForNewFields)
                 {
-                    string retVal = CustomPropertiesForNewFields[this.GetCacheKey(propertyName)];
-                    CustomPropertiesForNewFields.Remove(this.GetCacheKey(propertyName));
-                    this.CustomProperties[propertyName] = retVal;
-                    return retVal;
+                    if (CustomPropertiesForNewFields.ContainsKey(this.GetCacheKey(propertyName)))
+                    {
+                        string retVal = CustomPropertiesForNewFields[this.GetCacheKey(propertyName)];
+                        CustomPropertiesForNewFields.Remove(this.GetCacheKey(propertyName));
+                        this.CustomProperties[propertyName] = retVal;
+                        return retVal;
+                    }
                 }
             }
             return this.CustomProperties[propertyName];

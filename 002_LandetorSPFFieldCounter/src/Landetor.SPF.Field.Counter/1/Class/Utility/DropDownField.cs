@@ -161,9 +161,14 @@ namespace Landetor.SPF.Fields.Counter.Class.Utility
 
             string strValue = null;
 
+            // A read-only field's dropdown is disabled and posts nothing: its value is the one it was bound to.
+            if (this.ReadOnly && !includeReadOnly)
+            {
+                return;
+            }
             if (cell.Controls.Count > 0)
             {
-                strValue = this.ReadFormVariable(cell.Controls[0]);
+                strValue = this.ReadOnly ? ((DropDownList)cell.Controls[0]).SelectedValue : this.ReadFormVariable(cell.Controls[0]);
             }
 
             // Add the value to the dictionary, take the old one out if it exists.
@@ -212,7 +217,8 @@ namespace Landetor.SPF.Fields.Counter.Class.Utility
             }
             catch (Exception ex)
             {
-                throw new ApplicationException(ex.InnerException.ToString(), ex.InnerException);
+                Exception objCause = ex.InnerException == null ? ex : ex.InnerException;
+                throw new ApplicationException(objCause.ToString(), objCause);
             }
         }
 

@@ -22,20 +22,25 @@ namespace Landetor.SPF.Fields.Counter.CounterFieldEventReceiver
         {
             this.EventFiringEnabled = false;
 
-            foreach (SPField spfField in vobjProperties.List.Fields)
+            try
             {
-                if (spfField.TypeAsString == "TAFieldCounter" && !string.IsNullOrEmpty((spfField as TAFieldCounter).SeedName))
+                foreach (SPField spfField in vobjProperties.List.Fields)
                 {
-                    SPListItem item = vobjProperties.ListItem;
-                    if (string.IsNullOrEmpty(item[spfField.InternalName] as string))
+                    if (spfField.TypeAsString == "TAFieldCounter" && !string.IsNullOrEmpty((spfField as TAFieldCounter).SeedName))
                     {
-                        item[spfField.InternalName] = vobjProperties.AfterProperties[spfField.InternalName];
-                        item.Update();
+                        SPListItem item = vobjProperties.ListItem;
+                        if (string.IsNullOrEmpty(item[spfField.InternalName] as string))
+                        {
+                            item[spfField.InternalName] = vobjProperties.AfterProperties[spfField.InternalName];
+                            item.Update();
+                        }
                     }
                 }
             }
-
-            this.EventFiringEnabled = true;
+            finally
+            {
+                this.EventFiringEnabled = true;
+            }
 
             base.ItemAdded(vobjProperties);
         }
@@ -55,13 +60,18 @@ namespace Landetor.SPF.Fields.Counter.CounterFieldEventReceiver
         {
             this.EventFiringEnabled = false;
 
-            if (!string.IsNullOrEmpty(vspfSourceField.SeedName) && string.IsNullOrEmpty(vobjProperties.AfterProperties[vspfSourceField.InternalName] as string))
+            try
             {
-                string strNextValue = Class.Utility.TAFieldCounterUtility.GetNextSeedValue(vspfSourceField);
-                vobjProperties.AfterProperties[vspfSourceField.InternalName] = strNextValue;
+                if (!string.IsNullOrEmpty(vspfSourceField.SeedName) && string.IsNullOrEmpty(vobjProperties.AfterProperties[vspfSourceField.InternalName] as string))
+                {
+                    string strNextValue = Class.Utility.TAFieldCounterUtility.GetNextSeedValue(vspfSourceField);
+                    vobjProperties.AfterProperties[vspfSourceField.InternalName] = strNextValue;
+                }
             }
-
-            this.EventFiringEnabled = true;
+            finally
+            {
+                this.EventFiringEnabled = true;
+            }
         }
     }
 }

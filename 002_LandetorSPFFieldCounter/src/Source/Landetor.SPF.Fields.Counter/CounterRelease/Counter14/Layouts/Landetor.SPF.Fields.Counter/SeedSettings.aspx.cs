@@ -335,6 +335,7 @@ namespace Landetor.SPF.Fields.Counter.Layouts.Landetor.SPF.Fields.Counter
             this.lblValidationError.Text = "";
 
             this.lnkAddNew.Enabled = true;
+            this.btnAddItem.Enabled = true;
 
             this.spgSeedsList.EditIndex = -1;
 
@@ -418,6 +419,7 @@ namespace Landetor.SPF.Fields.Counter.Layouts.Landetor.SPF.Fields.Counter
                 e.Cancel = false;
 
                 this.lnkAddNew.Enabled = true;
+                this.btnAddItem.Enabled = true;
 
                 this.spgSeedsList.EditIndex = -1;
 
@@ -469,7 +471,8 @@ namespace Landetor.SPF.Fields.Counter.Layouts.Landetor.SPF.Fields.Counter
             }
             else
             {
-                strSeedName = vobjGridRow.Cells[2].Text;
+                //A read-only cell shows the name HTML-encoded.
+                strSeedName = SPEncode.HtmlDecode(vobjGridRow.Cells[2].Text);
             }
 
             return strSeedName;
@@ -495,6 +498,7 @@ namespace Landetor.SPF.Fields.Counter.Layouts.Landetor.SPF.Fields.Counter
             this.SetGridColumnsReadOnly(false);
 
             this.lnkAddNew.Enabled = true;
+            this.btnAddItem.Enabled = true;
 
             this.spgSeedsList.EditIndex = -1;
 
@@ -514,6 +518,7 @@ namespace Landetor.SPF.Fields.Counter.Layouts.Landetor.SPF.Fields.Counter
             this.lblValidationError.Text = "";
 
             this.lnkAddNew.Enabled = true;
+            this.btnAddItem.Enabled = true;
 
             this.spgSeedsList.EditIndex = -1;
 
@@ -661,18 +666,20 @@ namespace Landetor.SPF.Fields.Counter.Layouts.Landetor.SPF.Fields.Counter
 
             SPSecurity.RunWithElevatedPrivileges(delegate()
             {
-                using (SPSite currentElevatedSPSite = new SPSite(strCurrentSPSiteUrl))
-                {
-                    Guid guidSPWebURL = new Guid(SPEncode.HtmlDecode(this.Request.QueryString["Web"]));
+                // The list is handed out, so its site and web are not disposed here: disposing the site closes its webs.
+                SPSite currentElevatedSPSite = new SPSite(strCurrentSPSiteUrl);
+                Guid guidSPWebURL = new Guid(SPEncode.HtmlDecode(this.Request.QueryString["Web"]));
 
-                    using (SPWeb currentElevatedSPWeb = currentElevatedSPSite.AllWebs[guidSPWebURL])
-                    {
-                        if (!string.IsNullOrEmpty(this.Request.QueryString["List"]))
-                        {
-                            Guid guidSPListURL = new Guid(SPEncode.HtmlDecode(this.Request.QueryString["List"]));
-                            splCurrentList = currentElevatedSPWeb.Lists[guidSPListURL];
-                        }
-                    }
+                SPWeb currentElevatedSPWeb = currentElevatedSPSite.AllWebs[guidSPWebURL];
+                // The web and its seeds are read elevated: only for a user who may view the web.
+                if (!currentElevatedSPWeb.DoesUserHavePermissions(SPContext.Current.Web.CurrentUser.LoginName, SPBasePermissions.ViewPages))
+                {
+                    throw new UnauthorizedAccessException();
+                }
+                if (!string.IsNullOrEmpty(this.Request.QueryString["List"]))
+                {
+                    Guid guidSPListURL = new Guid(SPEncode.HtmlDecode(this.Request.QueryString["List"]));
+                    splCurrentList = currentElevatedSPWeb.Lists[guidSPListURL];
                 }
             });
 
@@ -692,11 +699,10 @@ namespace Landetor.SPF.Fields.Counter.Layouts.Landetor.SPF.Fields.Counter
 
                 SPSecurity.RunWithElevatedPrivileges(delegate()
                 {
-                    using (SPSite currentElevatedSPSite = new SPSite(strCurrentSPSiteUrl))
-                    {
-                        Guid guidSPWebURL = new Guid(SPEncode.HtmlDecode(this.Request.QueryString["Web"]));
-                        objListParentWeb = currentElevatedSPSite.AllWebs[guidSPWebURL];
-                    }
+                    // The web is handed out, so its site is not disposed here: disposing the site closes its webs.
+                    SPSite currentElevatedSPSite = new SPSite(strCurrentSPSiteUrl);
+                    Guid guidSPWebURL = new Guid(SPEncode.HtmlDecode(this.Request.QueryString["Web"]));
+                    objListParentWeb = currentElevatedSPSite.AllWebs[guidSPWebURL];
                 });
 
                 return objListParentWeb;
@@ -885,11 +891,15 @@ namespace Landetor.SPF.Fields.Counter.Layouts.Landetor.SPF.Fields.Counter
                 SPSecurity.RunWithElevatedPrivileges(delegate()
                 {
                     // recreate the site object because we switch the security context
-                    // to elevated privilege to avoid Access Denied.
+                    // to elevated privilege to avoid Access Denied, for a user who may manage the web's lists.
                     using (SPSite elevatedSite = new SPSite(web.Site.ID))
                     {
                         using (SPWeb elevatedWeb = elevatedSite.OpenWeb(web.ID))
                         {
+                            if (!elevatedWeb.DoesUserHavePermissions(SPContext.Current.Web.CurrentUser.LoginName, SPBasePermissions.ManageLists))
+                            {
+                                throw new UnauthorizedAccessException();
+                            }
                             bool allowUnsafeUpdates = elevatedWeb.AllowUnsafeUpdates;
                             elevatedWeb.AllowUnsafeUpdates = true;
 
@@ -951,11 +961,15 @@ namespace Landetor.SPF.Fields.Counter.Layouts.Landetor.SPF.Fields.Counter
                 SPSecurity.RunWithElevatedPrivileges(delegate()
                 {
                     // recreate the site object because we switch the security context
-                    // to elevated privilege to avoid Access Denied.
+                    // to elevated privilege to avoid Access Denied, for a user who may manage the web's lists.
                     using (SPSite elevatedSite = new SPSite(web.Site.ID))
                     {
                         using (SPWeb elevatedWeb = elevatedSite.OpenWeb(web.ID))
                         {
+                            if (!elevatedWeb.DoesUserHavePermissions(SPContext.Current.Web.CurrentUser.LoginName, SPBasePermissions.ManageLists))
+                            {
+                                throw new UnauthorizedAccessException();
+                            }
                             bool allowUnsafeUpdates = elevatedWeb.AllowUnsafeUpdates;
                             elevatedWeb.AllowUnsafeUpdates = true;
                             string key = string.Empty;
