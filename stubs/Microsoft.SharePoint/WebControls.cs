@@ -95,6 +95,7 @@ namespace Microsoft.SharePoint.Utilities
     {
         public static string HtmlEncode(string value) { return HttpUtility.HtmlEncode(value); }
         public static string HtmlDecode(string value) { return HttpUtility.HtmlDecode(value); }
+        public static string EcmaScriptStringLiteralEncode(string value) { return HttpUtility.JavaScriptStringEncode(value); }
     }
 }
 

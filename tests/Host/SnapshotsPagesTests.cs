@@ -1,7 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
+using Landetor.PS.Snapshots;
 using Microsoft.SharePoint.Administration;
 using Xunit;
 
@@ -14,6 +16,8 @@ namespace Landetor.Tests.Host
         const string mstrLOGIN = SqlServer.Login, mstrPASSWORD = SqlServer.Password;
         static readonly string mstrSqlServer = SqlServer.Address;
         static readonly string mstrSite = InFarm.Run(InFarm.SiteUrl);
+        /// <summary>The configuration database the pages connect to, for what the pages cannot enter or wait for.</summary>
+        static readonly ConfigConnectionItem mConfig = new ConfigConnectionItem { SQLServerName = mstrSqlServer, SQLDatabaseName = "SnapshotsConfig", UserName = mstrLOGIN, Password = mstrPASSWORD };
 
         static Browser Open(string page)
         {
@@ -164,6 +168,10 @@ namespace Landetor.Tests.Host
             page = Click(Follow(page, "Projects"), "btnAddIndex").Post("btnSave", "txtFieldNames=ProjectUID", "txtViolationErrormessage=One row a project");
 
             Assert.Matches("_New</a>.*>No<.*>Source Primary Key<.*>No<.*>ProjectUID<", Regex.Replace(page.Html, "\\s+", " "));
+            string dataSet = page.Url;
+            page.Post("btnEnable");
+            Follow(page.Get(dataSet), "[^<]*_New").Post("btnEnable");
+            Assert.Matches("_New</a></td> <td><span[^>]*>No<", Regex.Replace(page.Get(dataSet).Html, "\\s+", " "));
             Assert.Contains(">" + template + "</a>", Open("ConfigTemplatesList.aspx").Html);
         }
 
@@ -187,7 +195,29 @@ namespace Landetor.Tests.Host
 
             Assert.Matches(">" + template + "<.*>Scheduled<", Regex.Replace(Open("ConfigInstanceList.aspx").Html, "\\s+", " "));
             RunNow();
-            Assert.Matches(">" + template + "<.*>Error<", Regex.Replace(Open("ConfigInstanceList.aspx").Html, "\\s+", " "));
+            Assert.Matches(">" + template + "<.*>Completed<", Regex.Replace(Open("ConfigInstanceList.aspx").Html, "\\s+", " "));
+        }
+
+        [Fact]
+        public void DataSetCannotBeDeletedWhileAnInstanceIsInProgress()
+        {
+            string template = Name("Template"), schedule = Name("Schedule");
+            AddTemplateWithDataSet(template, schedule).Post("btnEnable");
+            Follow(Open("ConfigScheduleList.aspx"), schedule).Post("btnEnable");
+            var instance = SnapshotManager.ListSnapshotInstance(mConfig).First(i => i.Name.StartsWith(template));
+            instance.Status = (int)ScheduleInstanceStatus.InProgress;
+            SnapshotManager.SaveSnapshotInstance(mConfig, instance);
+            try
+            {
+                var page = Follow(Follow(Open("ConfigTemplatesList.aspx"), template), "Projects");
+
+                Assert.Matches("name=\"btnSection\\$btnDelete\"[^>]* disabled=", page.Html);
+            }
+            finally
+            {
+                instance.Status = (int)ScheduleInstanceStatus.Scheduled;
+                SnapshotManager.SaveSnapshotInstance(mConfig, instance);
+            }
         }
 
         [Fact]
@@ -206,6 +236,24 @@ namespace Landetor.Tests.Host
             Assert.Matches(">Error<.*>Error<.*>An error occurred reading dataset source data. DataSet Name = &#39;Projects&#39;<.*OleDb", Regex.Replace(page.Html, "\\s+", " "));
             Assert.Contains("Creating Snapshot for SnapshotInstance &#39;" + template, page.Html);
             Assert.DoesNotContain(other, page.Html);
+        }
+
+        [Fact]
+        public void MarkupInATemplateNameShowsAsTextAndTheLogGoesBackOnlyToThisSite()
+        {
+            string template = Name("Template"), schedule = Name("Schedule");
+            AddTemplateWithDataSet(template, schedule).Post("btnEnable");
+            var snapshotTemplate = SnapshotManager.ListSnapshotTemplates(mConfig).Single(t => t.Name == template);
+            snapshotTemplate.Name = "<b>" + template + "</b>";
+            SnapshotManager.SaveSnapshotTemplate(mConfig, snapshotTemplate);
+            Follow(Open("ConfigScheduleList.aspx"), schedule).Post("btnEnable");
+            string log = "ConfigInstanceItem.aspx?SnapshotInstanceUID=" + SnapshotManager.ListSnapshotInstance(mConfig).First(i => i.SnapshotTemplateUID == snapshotTemplate.SnapshotTemplateUID).SnapshotInstanceUID;
+
+            Assert.Contains(">&lt;b&gt;" + template + "&lt;/b&gt;</a>", Open("ConfigTemplatesList.aspx").Html);
+            var page = Open(log + "&ReturnUrl=http://example.com/");
+            Assert.Contains(">&lt;b&gt;" + template + "&lt;/b&gt; : ", page.Html);
+            Assert.Contains("location.href = &#39;" + mstrSite + "/_layouts/15/settings.aspx&#39;", page.Html);
+            Assert.Contains("location.href = &#39;/it\\u0027s&#39;", Open(log + "&ReturnUrl=/it%27s").Html);
         }
 
         [Fact]

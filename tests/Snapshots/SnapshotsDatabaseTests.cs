@@ -129,6 +129,19 @@ namespace Landetor.Tests.Snapshots
         }
 
         [Fact]
+        public void DeletingAnInstanceSkipsADataSetThatWasDisabled()
+        {
+            var item = Configured();
+            SaveTemplate(item, ScheduleFrequencyUnit.Days, DateTime.Now);
+            var instance = new SnapshotInstance { SnapshotTemplateUID = SnapshotManager.ListSnapshotTemplates(item).Single().SnapshotTemplateUID, Name = "Projects", ScheduledDateTime = DateTime.Now, Status = (int)ScheduleInstanceStatus.Completed, StatusDescription = "Completed", CreatedByUserName = "me", CreatedDateTime = DateTime.Now, ModifiedByUserName = "me", ModifiedDateTime = DateTime.Now };
+            SnapshotManager.SaveSnapshotInstance(item, instance);
+
+            SnapshotManager.DeleteSnapshotForInstance(item, instance.SnapshotInstanceUID);
+
+            Assert.Equal((int)ScheduleInstanceStatus.Deleted, SnapshotManager.GetSnapshotInstance(item, instance.SnapshotInstanceUID).Status);
+        }
+
+        [Fact]
         public void DisablingTheIndexAndTheDataSetDropsThemFromTheStorageDatabase()
         {
             var item = Configured();

@@ -64,7 +64,7 @@ namespace Landetor.PS.Snapshots.Layouts
         {
             string previousPage = Navigator.PreviousPageUrl(this);
 
-            btnCancel.OnClientClick = string.Format("window.location.href = '{0}'; return;", previousPage);
+            btnCancel.OnClientClick = string.Format("window.location.href = '{0}'; return;", SPHttpUtility.EcmaScriptStringLiteralEncode(previousPage));
 
             btnDelete.OnClientClick = "if (!confirm('Are you sure?')) return;";
 

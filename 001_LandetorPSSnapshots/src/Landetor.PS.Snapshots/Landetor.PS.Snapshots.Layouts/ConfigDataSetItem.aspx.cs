@@ -82,7 +82,7 @@ namespace Landetor.PS.Snapshots.Layouts
             Guid snapshotDataSetUID = new Guid(Request.QueryString["SnapshotDataSetUID"]);
             string previousPageUrl = Navigator.PreviousPageUrl(this);
 
-            this.btnCancel.OnClientClick = string.Format("window.location.href = '{0}'; return;", previousPageUrl);
+            this.btnCancel.OnClientClick = string.Format("window.location.href = '{0}'; return;", SPHttpUtility.EcmaScriptStringLiteralEncode(previousPageUrl));
 
             if (snapshotDataSetUID == Guid.Empty)
             {
@@ -340,7 +340,7 @@ namespace Landetor.PS.Snapshots.Layouts
             this.txtTargetTableName.Enabled = !snapshotDataSet.Enabled;
             this.chkEnableBlockInsert.Visible = false;
             this.ifcEnableBlockInsert.Visible = false;
-            this.btnDelete.Enabled = !snapshotDataSet.Enabled;
+            this.btnDelete.Enabled = this.btnDelete.Enabled && !snapshotDataSet.Enabled;
             this.btnCancel.Text = snapshotDataSet.Enabled ? "Close" : "Cancel";
         }
 

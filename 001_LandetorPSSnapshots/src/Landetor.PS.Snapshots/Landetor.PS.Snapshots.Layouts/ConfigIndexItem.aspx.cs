@@ -62,7 +62,7 @@ namespace Landetor.PS.Snapshots.Layouts
         {
             string previousPageUrl = Navigator.PreviousPageUrl(this);
 
-            btnCancel.OnClientClick = string.Format("window.location.href = '{0}'; return;", previousPageUrl);
+            btnCancel.OnClientClick = string.Format("window.location.href = '{0}'; return;", SPHttpUtility.EcmaScriptStringLiteralEncode(previousPageUrl));
             btnDelete.OnClientClick = "if (!confirm('Are you sure?')) return;";
         }
 
@@ -168,8 +168,17 @@ namespace Landetor.PS.Snapshots.Layouts
             {
                 if (enabled && !previousEnabledValue)
                 {
-                    //Only add the index if it was off and is now on
-                    SnapshotManager.CreateSnapshotTableIndex(configConnectionItem, snapshotIndex.SnapshotDataSetIndexUID);
+                    //Only add the index if it was off and is now on; if it cannot be added, it stays off
+                    try
+                    {
+                        SnapshotManager.CreateSnapshotTableIndex(configConnectionItem, snapshotIndex.SnapshotDataSetIndexUID);
+                    }
+                    catch
+                    {
+                        snapshotIndex.Enabled = previousEnabledValue;
+                        SnapshotManager.SaveSnapshotIndex(configConnectionItem, snapshotIndex);
+                        throw;
+                    }
                 }
 
                 if (!enabled & previousEnabledValue)

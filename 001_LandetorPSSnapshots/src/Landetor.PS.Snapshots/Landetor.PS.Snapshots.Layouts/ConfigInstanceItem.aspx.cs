@@ -69,7 +69,7 @@ namespace Landetor.PS.Snapshots.Layouts
 
         private void Page_PreRender(object sender, EventArgs e)
         {
-            this.btnCancel.OnClientClick = string.Format("window.location.href = '{0}'; return;", Navigator.PreviousPageUrl(this));
+            this.btnCancel.OnClientClick = string.Format("window.location.href = '{0}'; return;", SPHttpUtility.EcmaScriptStringLiteralEncode(Navigator.PreviousPageUrl(this)));
         }
 
         private void rptSnapshotLogList_ItemDataBound(object sender, RepeaterItemEventArgs e)
@@ -92,10 +92,10 @@ namespace Landetor.PS.Snapshots.Layouts
             SnapshotInstance snapshotInstance = SnapshotManager.GetSnapshotInstance(this.configConnectionItem, snapshotInstanceUID);
             SnapshotTemplate snapshotTemplate = SnapshotManager.GetSnapshotTemplate(this.configConnectionItem, snapshotInstance.SnapshotTemplateUID);
 
-            this.lblName.Text = snapshotInstance.Name;
-            this.lblTemplateName.Text = snapshotTemplate.Name;
+            this.lblName.Text = SPHttpUtility.HtmlEncode(snapshotInstance.Name);
+            this.lblTemplateName.Text = SPHttpUtility.HtmlEncode(snapshotTemplate.Name);
             this.lblStatus.Text = ConvertEnum.ConvertScheduleInstanceStatusToString((ScheduleInstanceStatus)snapshotInstance.Status);
-            this.lblStatusDescription.Text = snapshotInstance.StatusDescription;
+            this.lblStatusDescription.Text = SPHttpUtility.HtmlEncode(snapshotInstance.StatusDescription);
             this.lblScheduledDateTime.Text = snapshotInstance.ScheduledDateTime.ToString("dd MMM, yyyy, hh:mm tt");
             this.lblStartDateTime.Text = snapshotInstance.ProcessingStartDateTime.ToString();
             this.lblFinishDateTime.Text = snapshotInstance.ProcessingFinishedDateTime.ToString();

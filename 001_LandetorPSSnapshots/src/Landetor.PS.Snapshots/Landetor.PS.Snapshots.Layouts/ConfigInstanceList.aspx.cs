@@ -7,6 +7,7 @@ using System.Web.UI;
 using Landetor.PS.Snapshots;
 using Landetor.PS.Snapshots.Layouts;
 using Microsoft.SharePoint;
+using Microsoft.SharePoint.Utilities;
 
 namespace Landetor.PS.Snapshots.Layouts
 {
@@ -72,12 +73,12 @@ namespace Landetor.PS.Snapshots.Layouts
 
             string viewLogURL = Navigator.ConfigInstanceItemPath(SPContext.Current.Site, snapshotInstance.SnapshotInstanceUID, Request.RawUrl);
 
-            ((HyperLink)e.Item.FindControl("hlkName")).Text = snapshotInstance.Name;
+            ((HyperLink)e.Item.FindControl("hlkName")).Text = SPHttpUtility.HtmlEncode(snapshotInstance.Name);
             ((HyperLink)e.Item.FindControl("hlkName")).NavigateUrl = viewLogURL;
-            ((Label)e.Item.FindControl("lblTemplateName")).Text = snapshotTemplate.Name;
+            ((Label)e.Item.FindControl("lblTemplateName")).Text = SPHttpUtility.HtmlEncode(snapshotTemplate.Name);
             ((Label)e.Item.FindControl("lblScheduledDateTime")).Text = snapshotInstance.ScheduledDateTime.ToString("dd MMM, yyyy, hh:mm tt");
             ((Label)e.Item.FindControl("lblStatus")).Text = Landetor.PS.Snapshots.ConvertEnum.ConvertScheduleInstanceStatusToString((ScheduleInstanceStatus)snapshotInstance.Status);
-            ((Label)e.Item.FindControl("lblStatusDescription")).Text = snapshotInstance.StatusDescription;
+            ((Label)e.Item.FindControl("lblStatusDescription")).Text = SPHttpUtility.HtmlEncode(snapshotInstance.StatusDescription);
             ((Label)e.Item.FindControl("lblPercentageComplete")).Text = snapshotInstance.OperationPercentageComplete.ToString();
 
             if (snapshotInstance.ProcessingStartDateTime != null)

@@ -68,7 +68,7 @@ namespace Landetor.PS.Snapshots.Layouts
         {
             string previousPageUrl = Navigator.PreviousPageUrl(this);
 
-            btnCancel.OnClientClick = string.Format("window.location.href = '{0}'; return;", previousPageUrl);
+            btnCancel.OnClientClick = string.Format("window.location.href = '{0}'; return;", SPHttpUtility.EcmaScriptStringLiteralEncode(previousPageUrl));
             btnDelete.OnClientClick = "if (!confirm('Are you sure?')) return;";
         }
 

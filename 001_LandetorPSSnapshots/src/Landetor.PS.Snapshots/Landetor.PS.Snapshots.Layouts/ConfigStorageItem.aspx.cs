@@ -71,7 +71,7 @@ namespace Landetor.PS.Snapshots.Layouts
         {
             string previousPageUrl = Navigator.PreviousPageUrl(this);
 
-            this.btnCancel.OnClientClick = string.Format("window.location.href = '{0}'; return;", previousPageUrl);
+            this.btnCancel.OnClientClick = string.Format("window.location.href = '{0}'; return;", SPHttpUtility.EcmaScriptStringLiteralEncode(previousPageUrl));
             this.btnDelete.OnClientClick = "if (!confirm('Are you sure?')) return;";
         }
 

@@ -2443,6 +2443,12 @@ namespace Landetor.PS.Snapshots
 
                 foreach (SnapshotDataSet dataSet in dataSets)
                 {
+                    // A disabled DataSet's snapshot table was dropped when it was disabled
+                    if (!dataSet.Enabled)
+                    {
+                        continue;
+                    }
+
                     message = string.Format("Deleting DataSet '{0}' snapshot.", dataSet.TargetTableName);
                     WriteSnapshotLog(configConnectionItem, SnapshotEntityType.Instance, snapshotInstanceUID, LogEntrySeverity.Information, message, string.Empty);
 
@@ -2526,6 +2532,11 @@ namespace Landetor.PS.Snapshots
 
                 foreach (SnapshotDataSet dataSet in dataSets)
                 {
+                    if (!dataSet.Enabled)
+                    {
+                        continue;
+                    }
+
                     message = string.Format("Starting DataSet '{0}' snapshot.", dataSet.TargetTableName);
                     WriteSnapshotLog(configConnectionItem, SnapshotEntityType.DataSet, dataSet.SnapshotDataSetUID, LogEntrySeverity.Information, message, string.Empty);
 
@@ -3079,7 +3090,7 @@ namespace Landetor.PS.Snapshots
                 indexFieldNames = snapshotIndex.FieldNames.Split(new string[] { Environment.NewLine }, StringSplitOptions.None);
                 foreach (string indexFieldName in indexFieldNames)
                 {
-                    if (!fieldNames.Contains(indexFieldName.ToLower().Trim()))
+                    if (indexFieldName.Trim() != string.Empty && !fieldNames.Contains(indexFieldName.ToLower().Trim()))
                     {
                         fieldNames.Add(indexFieldName.ToLower().Trim());
                     }

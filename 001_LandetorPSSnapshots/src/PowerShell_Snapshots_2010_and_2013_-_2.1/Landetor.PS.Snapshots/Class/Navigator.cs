@@ -32,7 +32,10 @@ namespace Landetor.PS.Snapshots
 
         public static string PreviousPageUrl(Page page)
         {
-            return page.Request.QueryString[mstrQUERYSTRING_RETURNURL] ?? SiteSettingsPath(SPContext.Current.Site);
+            string returnUrl = page.Request.QueryString[mstrQUERYSTRING_RETURNURL];
+
+            // Only a path on this server (as the item paths carry) is returned to, never another site
+            return returnUrl != null && returnUrl.StartsWith("/") && !returnUrl.StartsWith("//") && !returnUrl.StartsWith("/\\") ? returnUrl : SiteSettingsPath(SPContext.Current.Site);
         }
 
         public static string ConfigCredentialItemPath(SPSite site, Guid snapshotCredentialUID, string returnUrl)

@@ -51,7 +51,7 @@ namespace Landetor.PS.Snapshots
         public static void LogMessage(string categoryName, string message)
         {
             var category = Active.Areas[LOG_SERVICE_NAME].Categories[categoryName];
-            Active.WriteTrace(EVENT_ID, category, TraceSeverity.Verbose, message);
+            Active.WriteTrace(EVENT_ID, category, categoryName == PROJECT_INFO ? TraceSeverity.Verbose : TraceSeverity.Unexpected, message);
         }
 
         public static void LogError(string message)

@@ -39,6 +39,7 @@ namespace Landetor.PS.Snapshots
                 sSource_req = Conversion.NullToString(objSource_Req[i].Value, string.Empty).ToLower();
                 if (sSource_req == vstrValue)
                 {
+                    vddlDropdownList.ClearSelection();
                     objSource_Req[i].Selected = true;
                     break;
 
@@ -99,7 +100,8 @@ namespace Landetor.PS.Snapshots
         /// <returns>Returns a SPList object.</returns>
         public static SPList GetList(string vstrUrl, string vstrListTitle)
         {
-            using (SPWeb vobjWeb = GetWebSite(vstrUrl))
+            // The web stays open: the list handed out works on it, and its caller owns it
+            SPWeb vobjWeb = GetWebSite(vstrUrl);
             {
                 if (vobjWeb != null)
                 {
@@ -122,7 +124,8 @@ namespace Landetor.PS.Snapshots
         /// <returns>Returns a SPWeb object.</returns>
         public static SPWeb GetWebSite(string vstrUrl)
         {
-            using (SPSite vobjSite = GetSiteCollection(vstrUrl))
+            // The site stays open: the web handed out works on it, and its caller owns it
+            SPSite vobjSite = GetSiteCollection(vstrUrl);
             {
                 if (vobjSite != null)
                     return vobjSite.OpenWeb();
@@ -178,6 +181,12 @@ namespace Landetor.PS.Snapshots
                     //Cycle through the items in the list looking for a match
                     foreach (SPListItem vsptListItem in vsptList.Items)
                     {
+                        // An item whose lookup column is empty cannot match
+                        if (vsptListItem[vuidLookupFieldID] == null)
+                        {
+                            continue;
+                        }
+
                         if (vblnLookupValueIsMultiColumnValue)
                         {
                             vsptMultiColumnLookup = new SPFieldMultiColumnValue(vsptListItem[vuidLookupFieldID].ToString());

@@ -71,9 +71,9 @@ namespace Landetor.PS.Snapshots.Layouts
 			{
 				this.SavePage();
 			}
-			catch
+			catch (Exception ex)
 			{
-				throw new Exception("Error saving page");
+				throw new Exception("Error saving page", ex);
 			}
 
             string siteSettingsPath = Navigator.SiteSettingsPath(Microsoft.SharePoint.SPContext.Current.Site);

@@ -82,7 +82,7 @@ namespace Landetor.PS.Snapshots.Layouts
 		{
 			Guid snapshotTemplateUID = new Guid(this.Request.QueryString["SnapshotTemplateUID"]);
 
-			this.btnCancel.OnClientClick = string.Format("window.location.href = '{0}'; return;", Navigator.PreviousPageUrl(this));
+			this.btnCancel.OnClientClick = string.Format("window.location.href = '{0}'; return;", SPHttpUtility.EcmaScriptStringLiteralEncode(Navigator.PreviousPageUrl(this)));
 
 			if (snapshotTemplateUID == Guid.Empty)
 			{

@@ -3,6 +3,7 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using Microsoft.SharePoint;
+using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.WebControls;
 using Landetor.PS.Snapshots.Licensing;
 
@@ -74,9 +75,9 @@ namespace Landetor.PS.Snapshots.Layouts
             string snapshotTemplateName = snapshotTemplate.Name;
 
             // Set the values in the repeater item. 
-            ((HyperLink)e.Item.FindControl("hlkSnapshotTemplate")).Text = snapshotTemplateName;
+            ((HyperLink)e.Item.FindControl("hlkSnapshotTemplate")).Text = SPHttpUtility.HtmlEncode(snapshotTemplateName);
             ((HyperLink)e.Item.FindControl("hlkSnapshotTemplate")).NavigateUrl = snapshotTemplatePath;
-            ((Label)e.Item.FindControl("lblDescription")).Text = snapshotTemplate.Description;
+            ((Label)e.Item.FindControl("lblDescription")).Text = SPHttpUtility.HtmlEncode(snapshotTemplate.Description);
             ((Label)e.Item.FindControl("lblEnabled")).Text = snapshotTemplate.Enabled ? "Yes" : "No";
             ((Label)e.Item.FindControl("lblSchedule")).Text = snapshotSchedule.Name;
             ((Label)e.Item.FindControl("lblStorageDatabase")).Text = snapshotStorage.Name;

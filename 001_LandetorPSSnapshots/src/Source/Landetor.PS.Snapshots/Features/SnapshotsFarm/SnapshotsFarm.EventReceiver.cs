@@ -1,3 +1,4 @@
+using System.Linq;
 using Landetor.PS.Snapshots.Licensing;
 using Landetor.PS.Snapshots.TimerJobs;
 using Microsoft.SharePoint;
@@ -15,6 +16,12 @@ namespace Landetor.PS.Snapshots.Features.SnapshotsFarm
             SPSecurity.RunWithElevatedPrivileges(delegate
             {
                 LicenseHelper.StartTrial();
+
+                // A job left by an earlier activation is replaced, not saved a second time
+                foreach (SPJobDefinition job in SPWebService.ContentService.JobDefinitions.Where(j => j.Name == SnapshotProcessingJobDefinition.JOB_NAME).ToList())
+                {
+                    job.Delete();
+                }
 
                 new SnapshotProcessingJobDefinition(SPWebService.ContentService, SPServer.Local) { Schedule = new SPHourlySchedule() }.Update();
             });
