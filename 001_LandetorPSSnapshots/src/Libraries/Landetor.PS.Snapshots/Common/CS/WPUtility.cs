@@ -102,15 +102,13 @@ namespace Landetor.PS.Snapshots
         {
             // The web stays open: the list handed out works on it, and its caller owns it
             SPWeb vobjWeb = GetWebSite(vstrUrl);
+            if (vobjWeb != null)
             {
-                if (vobjWeb != null)
+                for (int i = 0; i < vobjWeb.Lists.Count; i++)
                 {
-                    for (int i = 0; i < vobjWeb.Lists.Count; i++)
+                    if (vobjWeb.Lists[i].Title == vstrListTitle)
                     {
-                        if (vobjWeb.Lists[i].Title == vstrListTitle)
-                        {
-                            return vobjWeb.Lists[i];
-                        }
+                        return vobjWeb.Lists[i];
                     }
                 }
             }
@@ -126,12 +124,10 @@ namespace Landetor.PS.Snapshots
         {
             // The site stays open: the web handed out works on it, and its caller owns it
             SPSite vobjSite = GetSiteCollection(vstrUrl);
-            {
-                if (vobjSite != null)
-                    return vobjSite.OpenWeb();
-                else
-                    return null;
-            }
+            if (vobjSite != null)
+                return vobjSite.OpenWeb();
+            else
+                return null;
         }
 
         /// <summary>
