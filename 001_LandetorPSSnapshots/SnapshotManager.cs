@@ -1932,7 +1932,7 @@ namespace Landetor.PS.Snapshots
                         else
                         {
                             snapshotInstances = (from snapshotInstance in context.SnapshotInstances
-                                                 where snapshotInstance.Status != 5 && snapshotInstance.Status != 4 // 5 = Cancelled, 4 = Deleted
+                                                 where snapshotInstance.Status != (int)ScheduleInstanceStatus.Cancelled && snapshotInstance.Status != (int)ScheduleInstanceStatus.Deleted
                                                  orderby snapshotInstance.ScheduledDateTime descending
                                                  select snapshotInstance).Take(maxRows).ToList();
                         }
@@ -1973,7 +1973,7 @@ namespace Landetor.PS.Snapshots
                 using (SnapshotDBDataContext context = new SnapshotDBDataContext(connectionString))
                 {
                     snapshotInstances = (from snapshotInstance in context.SnapshotInstances
-                                         where snapshotInstance.Status == 1 // 1 = WIP
+                                         where snapshotInstance.Status == (int)ScheduleInstanceStatus.InProgress
                                          orderby snapshotInstance.ScheduledDateTime descending
                                          select snapshotInstance).ToList();
                 }
@@ -2020,7 +2020,7 @@ namespace Landetor.PS.Snapshots
                     snapshotInstances = (from snapshotInstance in context.SnapshotInstances
                                          where snapshotInstance.SnapshotTemplateUID == snapshotTemplateUID
                                             && snapshotInstance.ScheduledDateTime > DateTime.Now
-                                            && snapshotInstance.Status == 0 // 0 = Scheduled
+                                            && snapshotInstance.Status == (int)ScheduleInstanceStatus.Scheduled
                                          orderby snapshotInstance.ScheduledDateTime
                                          select snapshotInstance).ToList();
                 }
@@ -2060,7 +2060,7 @@ namespace Landetor.PS.Snapshots
                 {
                     snapshotInstances = (from snapshotInstance in context.SnapshotInstances
                                          where snapshotInstance.SnapshotTemplate.SnapshotScheduleUID == snapshotScheduleUID
-                                            && snapshotInstance.Status == 0 // 0 = Scheduled
+                                            && snapshotInstance.Status == (int)ScheduleInstanceStatus.Scheduled
                                          orderby snapshotInstance.ScheduledDateTime
                                          select snapshotInstance).ToList();
                 }
@@ -2105,7 +2105,7 @@ namespace Landetor.PS.Snapshots
                 {
                     snapshotInstances = (from snapshotInstance in context.SnapshotInstances
                                          where snapshotInstance.ScheduledDateTime < DateTime.Now
-                                         && snapshotInstance.Status == 0
+                                         && snapshotInstance.Status == (int)ScheduleInstanceStatus.Scheduled
                                          orderby snapshotInstance.ScheduledDateTime
                                          select snapshotInstance).ToList();
                 }
@@ -2255,10 +2255,10 @@ namespace Landetor.PS.Snapshots
                 {
                     List<SnapshotInstance> deleteSnapshotInstances = (from snapshotInstance in context.SnapshotInstances
                                                                       where snapshotInstance.ModifiedDateTime < olderThanDate
-                                                                      && (snapshotInstance.Status == 5  // 5 = Cancelled
-                                                                          || snapshotInstance.Status == 4  // 4 = Deleted
-                                                                          || snapshotInstance.Status == 6  // 6 = Deleting
-                                                                          || snapshotInstance.Status == 3) // 3 = Error
+                                                                      && (snapshotInstance.Status == (int)ScheduleInstanceStatus.Cancelled
+                                                                          || snapshotInstance.Status == (int)ScheduleInstanceStatus.Deleted
+                                                                          || snapshotInstance.Status == (int)ScheduleInstanceStatus.Deleting
+                                                                          || snapshotInstance.Status == (int)ScheduleInstanceStatus.Error)
                                                                       select snapshotInstance).ToList();
 
                     foreach (SnapshotInstance deleteSnapshotInstance in deleteSnapshotInstances)
@@ -2425,7 +2425,7 @@ namespace Landetor.PS.Snapshots
             WriteSnapshotLog(configConnectionItem, SnapshotEntityType.Instance, snapshotInstanceUID, LogEntrySeverity.Information,
                                 message, string.Empty);
 
-            if (snapshotInstance.Status == 1)
+            if (snapshotInstance.Status == (int)ScheduleInstanceStatus.InProgress)
             {
                 throw new ApplicationException("You cannot delete a Snapshot Instance while it is in progress. Please wait until it has finished or failed and then delete it.");
             }
@@ -2466,7 +2466,7 @@ namespace Landetor.PS.Snapshots
                 snapshotInstance.ProcessingStartDateTime = startDateTime;
                 snapshotInstance.ProcessingFinishedDateTime = DateTime.Now;
                 snapshotInstance.OperationPercentageComplete = 100;
-                snapshotInstance.Status = 4;
+                snapshotInstance.Status = (int)ScheduleInstanceStatus.Deleted;
                 snapshotInstance.StatusDescription = "Deleted";
                 SaveSnapshotInstance(configConnectionItem, snapshotInstance);
             }
@@ -2474,7 +2474,7 @@ namespace Landetor.PS.Snapshots
             {
                 WriteSnapshotError(configConnectionItem, SnapshotEntityType.Instance, snapshotInstanceUID, exception, string.Empty);
                 snapshotInstance.ProcessingFinishedDateTime = DateTime.Now;
-                snapshotInstance.Status = 3;
+                snapshotInstance.Status = (int)ScheduleInstanceStatus.Error;
                 snapshotInstance.StatusDescription = string.Format("Error deleting snapshot : {0}", exception.Message);
                 SaveSnapshotInstance(configConnectionItem, snapshotInstance);
             }
@@ -2500,7 +2500,7 @@ namespace Landetor.PS.Snapshots
                 snapshotInstance.ModifiedDateTime = DateTime.Now;
                 snapshotInstance.ProcessingStartDateTime = DateTime.Now;
                 snapshotInstance.OperationPercentageComplete = 1;
-                snapshotInstance.Status = 1;
+                snapshotInstance.Status = (int)ScheduleInstanceStatus.InProgress;
                 snapshotInstance.StatusDescription = "Starting...";
                 SaveSnapshotInstance(configConnectionItem, snapshotInstance);
 
@@ -2514,7 +2514,7 @@ namespace Landetor.PS.Snapshots
                         snapshotInstanceUID, snapshotTemplate.Name);
                     WriteSnapshotLog(configConnectionItem, SnapshotEntityType.Instance, snapshotInstanceUID, LogEntrySeverity.Warning,
                                         message, string.Empty);
-                    snapshotInstance.Status = 2;
+                    snapshotInstance.Status = (int)ScheduleInstanceStatus.Completed;
                     snapshotInstance.StatusDescription = string.Format("Nothing to do because the template '{0}' is disabled", snapshotTemplate.Name);
                     SaveSnapshotInstance(configConnectionItem, snapshotInstance);
                     return;
@@ -2553,7 +2553,7 @@ namespace Landetor.PS.Snapshots
                 snapshotInstance.ModifiedDateTime = DateTime.Now;
                 snapshotInstance.ProcessingFinishedDateTime = DateTime.Now;
                 snapshotInstance.OperationPercentageComplete = 100;
-                snapshotInstance.Status = 2;
+                snapshotInstance.Status = (int)ScheduleInstanceStatus.Completed;
                 snapshotInstance.StatusDescription = "Completed";
                 SaveSnapshotInstance(configConnectionItem, snapshotInstance);
 
@@ -2567,7 +2567,7 @@ namespace Landetor.PS.Snapshots
             {
                 WriteSnapshotError(configConnectionItem, SnapshotEntityType.Instance, snapshotInstanceUID, exception, string.Empty);
                 snapshotInstance.ProcessingFinishedDateTime = DateTime.Now;
-                snapshotInstance.Status = 3;
+                snapshotInstance.Status = (int)ScheduleInstanceStatus.Error;
                 snapshotInstance.StatusDescription = exception.Message;
                 SaveSnapshotInstance(configConnectionItem, snapshotInstance);
 
@@ -2601,7 +2601,7 @@ namespace Landetor.PS.Snapshots
             SnapshotStorage snapshotStorage = GetSnapshotStorage(configConnectionItem, snapshotTemplate.SnapshotStorageUID);
             UnSecuredCredential snapshotCredential = GetSnapshotCredential(configConnectionItem, snapshotStorage.SnapshotCredentialUID);
 
-            bool impersonateForStorage = snapshotStorage.CredentialType == 1;
+            bool impersonateForStorage = snapshotStorage.CredentialType == (int)SQLAuthenticationType.Windows;
 
             message = string.Format("Starting to delete instance data from dataset '{0}'", snapshotDataSet.TargetTableName);
             WriteSnapshotLog(configConnectionItem, SnapshotEntityType.Instance, snapshotInstanceUID, LogEntrySeverity.Information, message, string.Empty);
@@ -2616,18 +2616,18 @@ namespace Landetor.PS.Snapshots
                     Impersonator.ImpersonateValidUser(snapshotCredential.UserName, snapshotCredential.Password);
                 }
 
-                string looupConnectionString = DBManager.CreateSqlConnectionString(snapshotStorage.SQLServerName,
+                string storeConnectionString = DBManager.CreateSqlConnectionString(snapshotStorage.SQLServerName,
                                                                             snapshotStorage.SQLDatabaseName,
                                                                                 impersonateForStorage,
                                                                             snapshotCredential.UserName,
                                                                             snapshotCredential.Password);
 
-                using (SqlConnection lookupConnection = new SqlConnection(looupConnectionString))
+                using (SqlConnection storeConnection = new SqlConnection(storeConnectionString))
                 {
-                    lookupConnection.Open();
+                    storeConnection.Open();
 
                     // Delete the existing records
-                        using (SqlCommand command = lookupConnection.CreateCommand())
+                        using (SqlCommand command = storeConnection.CreateCommand())
                         {
                             command.CommandText = deleteStatement;
                             command.CommandType = CommandType.Text;
@@ -2637,7 +2637,7 @@ namespace Landetor.PS.Snapshots
                         }
                     
 
-                    lookupConnection.Close();
+                    storeConnection.Close();
                 }
             }
             catch (Exception exception)
@@ -2700,7 +2700,7 @@ namespace Landetor.PS.Snapshots
             SnapshotStorage snapshotStorage = GetSnapshotStorage(configConnectionItem, snapshotTemplate.SnapshotStorageUID);
             UnSecuredCredential snapshotCredential = GetSnapshotCredential(configConnectionItem, snapshotStorage.SnapshotCredentialUID);
 
-            bool impersonateForStorage = snapshotStorage.CredentialType == 1;
+            bool impersonateForStorage = snapshotStorage.CredentialType == (int)SQLAuthenticationType.Windows;
 
             message = string.Format("Starting to store dataset '{0}'", snapshotDataSet.TargetTableName);
             WriteSnapshotLog(configConnectionItem, SnapshotEntityType.Instance, snapshotInstanceUID, LogEntrySeverity.Information, message, string.Empty);
@@ -2715,19 +2715,19 @@ namespace Landetor.PS.Snapshots
                     Impersonator.ImpersonateValidUser(snapshotCredential.UserName, snapshotCredential.Password);
                 }
 
-                string looupConnectionString = DBManager.CreateSqlConnectionString(snapshotStorage.SQLServerName,
+                string storeConnectionString = DBManager.CreateSqlConnectionString(snapshotStorage.SQLServerName,
                                                                             snapshotStorage.SQLDatabaseName,
                                                                                 impersonateForStorage,
                                                                             snapshotCredential.UserName,
                                                                             snapshotCredential.Password);
 
-                using (SqlConnection lookupConnection = new SqlConnection(looupConnectionString))
+                using (SqlConnection storeConnection = new SqlConnection(storeConnectionString))
                 {
-                    lookupConnection.Open();
+                    storeConnection.Open();
 
                     // First retrieve the schema for the storage table
                     DataTable dataTableSchema = null;
-                    using (SqlCommand command = lookupConnection.CreateCommand())
+                    using (SqlCommand command = storeConnection.CreateCommand())
                     {
                         command.CommandText = string.Format("SELECT TOP 1 * FROM dbo.[{0}]", snapshotDataSet.TargetTableName);
                         command.CommandType = CommandType.Text;
@@ -2737,7 +2737,7 @@ namespace Landetor.PS.Snapshots
                         }
                     }
 
-                    using (SqlCommand command = lookupConnection.CreateCommand())
+                    using (SqlCommand command = storeConnection.CreateCommand())
                     {
                         command.CommandText = insertStatement;
                         command.CommandType = CommandType.Text;
@@ -2788,7 +2788,7 @@ namespace Landetor.PS.Snapshots
                         }
                     }
 
-                    lookupConnection.Close();
+                    storeConnection.Close();
                 }
             }
             catch (Exception exception)
@@ -2865,7 +2865,7 @@ namespace Landetor.PS.Snapshots
             SnapshotDataSource snapshotDataSource = GetSnapshotDataSource(configConnectionItem, snapshotDataSet.SnapshotDataSourceUID);
             UnSecuredCredential snapshotCredential = GetSnapshotCredential(configConnectionItem, snapshotDataSource.SnapshotCredentialUID);
 
-            bool impersonateForDataSource = snapshotDataSource.CredentialType == 1;
+            bool impersonateForDataSource = snapshotDataSource.CredentialType == (int)DataSourceAuthenticationType.Windows;
 
             DataTable dataTable = new DataTable();
             Exception rethrow = null;
@@ -2879,18 +2879,18 @@ namespace Landetor.PS.Snapshots
                 }
 
                 string dataSourceConnectionString = snapshotDataSource.DataSourceConnectionString;
-                if (snapshotDataSource.DataSourceType == 0) // SQL Server
+                if (snapshotDataSource.DataSourceType == (int)DataSourceType.SQL)
                 {
                      dataSourceConnectionString = string.Format("Provider=SQLOLEDB;{0};User ID={1};Password={2};", 
                          dataSourceConnectionString, snapshotCredential.UserName, snapshotCredential.Password);
                 }
 
 
-                using (OleDbConnection dataSourceconnection = new OleDbConnection(dataSourceConnectionString))
+                using (OleDbConnection dataSourceConnection = new OleDbConnection(dataSourceConnectionString))
                 {
-                    dataSourceconnection.Open();
+                    dataSourceConnection.Open();
 
-                    using (OleDbCommand dataSourceCommand = dataSourceconnection.CreateCommand())
+                    using (OleDbCommand dataSourceCommand = dataSourceConnection.CreateCommand())
                     {
                         dataSourceCommand.CommandText = snapshotDataSet.SourceQueryString;
                         dataSourceCommand.CommandType = CommandType.Text;
@@ -2901,7 +2901,7 @@ namespace Landetor.PS.Snapshots
                         }
                     }
 
-                    dataSourceconnection.Close();
+                    dataSourceConnection.Close();
                 }
             }
             catch (Exception exception)
@@ -2930,7 +2930,7 @@ namespace Landetor.PS.Snapshots
             SnapshotDataSource snapshotDataSource = GetSnapshotDataSource(configConnectionItem, snapshotDataSet.SnapshotDataSourceUID);
             UnSecuredCredential snapshotCredential = GetSnapshotCredential(configConnectionItem, snapshotDataSource.SnapshotCredentialUID);
 
-            bool impersonateForDataSource = snapshotDataSource.CredentialType == 1;
+            bool impersonateForDataSource = snapshotDataSource.CredentialType == (int)DataSourceAuthenticationType.Windows;
 
             DataTable dataTable = null;
 
@@ -2943,17 +2943,17 @@ namespace Landetor.PS.Snapshots
                 }
 
                 string dataSourceConnectionString = snapshotDataSource.DataSourceConnectionString;
-                if (snapshotDataSource.DataSourceType == 0) // SQL Server
+                if (snapshotDataSource.DataSourceType == (int)DataSourceType.SQL)
                 {
                     dataSourceConnectionString = string.Format("Provider=SQLOLEDB;{0};User ID={1};Password={2};",
                         dataSourceConnectionString, snapshotCredential.UserName, snapshotCredential.Password);
                 }
 
-                using (OleDbConnection dataSourceconnection = new OleDbConnection(dataSourceConnectionString))
+                using (OleDbConnection dataSourceConnection = new OleDbConnection(dataSourceConnectionString))
                 {
-                    dataSourceconnection.Open();
+                    dataSourceConnection.Open();
 
-                    using (OleDbCommand dataSourceCommand = dataSourceconnection.CreateCommand())
+                    using (OleDbCommand dataSourceCommand = dataSourceConnection.CreateCommand())
                     {
                         dataSourceCommand.CommandText = snapshotDataSet.SourceQueryString;
                         dataSourceCommand.CommandType = CommandType.Text;
@@ -2964,7 +2964,7 @@ namespace Landetor.PS.Snapshots
                         }
                     }
 
-                    dataSourceconnection.Close();
+                    dataSourceConnection.Close();
                 }
             }
             finally
@@ -2996,7 +2996,7 @@ namespace Landetor.PS.Snapshots
                         sqlType = "[bit]";
                         break;
                 case "System.Decimal":
-                        if (Convert.ToInt32(schemaRow["ProviderType"].ToString()) == 6)
+                        if (Convert.ToInt32(schemaRow["ProviderType"].ToString()) == (int)OleDbType.Currency)
                         {
                             sqlType = "[money]";
                         }
@@ -3112,7 +3112,7 @@ namespace Landetor.PS.Snapshots
             SnapshotStorage snapshotStorage = GetSnapshotStorage(configConnectionItem, snapshotTemplate.SnapshotStorageUID);
             UnSecuredCredential snapshotCredential = GetSnapshotCredential(configConnectionItem, snapshotStorage.SnapshotCredentialUID);
 
-            bool impersonateForStorage = snapshotStorage.CredentialType == 1;
+            bool impersonateForStorage = snapshotStorage.CredentialType == (int)SQLAuthenticationType.Windows;
 
             try
             {
@@ -3206,7 +3206,7 @@ namespace Landetor.PS.Snapshots
             SnapshotStorage snapshotStorage = GetSnapshotStorage(configConnectionItem, snapshotTemplate.SnapshotStorageUID);
             UnSecuredCredential snapshotCredential = GetSnapshotCredential(configConnectionItem, snapshotStorage.SnapshotCredentialUID);
 
-            bool impersonateForStorage = snapshotStorage.CredentialType == 1;
+            bool impersonateForStorage = snapshotStorage.CredentialType == (int)SQLAuthenticationType.Windows;
 
             try
             {
@@ -3249,19 +3249,19 @@ namespace Landetor.PS.Snapshots
             }
         }
 
-        public static bool CheckIfSnapshotTableIndexExists(ConfigConnectionItem connectionIndex, Guid snapshotIndexUID)
+        public static bool CheckIfSnapshotTableIndexExists(ConfigConnectionItem configConnectionItem, Guid snapshotIndexUID)
         {
             bool found = false;
 
-            SnapshotIndex snapshotIndex = GetSnapshotIndex(connectionIndex, snapshotIndexUID);
-            SnapshotDataSet snapshotDataSet = GetSnapshotDataSet(connectionIndex, snapshotIndex.SnapshotDataSetUID);
+            SnapshotIndex snapshotIndex = GetSnapshotIndex(configConnectionItem, snapshotIndexUID);
+            SnapshotDataSet snapshotDataSet = GetSnapshotDataSet(configConnectionItem, snapshotIndex.SnapshotDataSetUID);
 
             // We need to make sure the snapshot table has the Templates store configured
-            SnapshotTemplate snapshotTemplate = GetSnapshotTemplate(connectionIndex, snapshotDataSet.SnapshotTemplateUID);
-            SnapshotStorage snapshotStorage = GetSnapshotStorage(connectionIndex, snapshotTemplate.SnapshotStorageUID);
-            UnSecuredCredential snapshotCredential = GetSnapshotCredential(connectionIndex, snapshotStorage.SnapshotCredentialUID);
+            SnapshotTemplate snapshotTemplate = GetSnapshotTemplate(configConnectionItem, snapshotDataSet.SnapshotTemplateUID);
+            SnapshotStorage snapshotStorage = GetSnapshotStorage(configConnectionItem, snapshotTemplate.SnapshotStorageUID);
+            UnSecuredCredential snapshotCredential = GetSnapshotCredential(configConnectionItem, snapshotStorage.SnapshotCredentialUID);
 
-            bool impersonateForStorage = snapshotStorage.CredentialType == 1;
+            bool impersonateForStorage = snapshotStorage.CredentialType == (int)SQLAuthenticationType.Windows;
 
             try
             {
@@ -3334,7 +3334,7 @@ namespace Landetor.PS.Snapshots
             SnapshotStorage snapshotStorage = GetSnapshotStorage(configConnectionItem, snapshotTemplate.SnapshotStorageUID);
             UnSecuredCredential snapshotCredential = GetSnapshotCredential(configConnectionItem, snapshotStorage.SnapshotCredentialUID);
 
-            bool impersonateForStorage = snapshotStorage.CredentialType == 1;
+            bool impersonateForStorage = snapshotStorage.CredentialType == (int)SQLAuthenticationType.Windows;
 
             try
             {
@@ -3413,7 +3413,7 @@ namespace Landetor.PS.Snapshots
             SnapshotStorage snapshotStorage = GetSnapshotStorage(connectionItem, snapshotTemplate.SnapshotStorageUID);
             UnSecuredCredential snapshotCredential = GetSnapshotCredential(connectionItem, snapshotStorage.SnapshotCredentialUID);
 
-            bool impersonateForStorage = snapshotStorage.CredentialType == 1;
+            bool impersonateForStorage = snapshotStorage.CredentialType == (int)SQLAuthenticationType.Windows;
 
             try
             {
@@ -3472,7 +3472,7 @@ namespace Landetor.PS.Snapshots
                     message = string.Format("Snapshot Instance '{0}' is still running, reporting as errored.", inProgressInstance.Name);
                     ULSLoggingService.LogMessage("Information", message);
 
-                    inProgressInstance.Status = 3;
+                    inProgressInstance.Status = (int)ScheduleInstanceStatus.Error;
                     inProgressInstance.StatusDescription = "This instance was found to have a status of 'In progress' when the Instance Processor started. This indicates the Timer Job was restarted while processing.";
                     inProgressInstance.ModifiedByUserName = Thread.CurrentPrincipal.Identity.Name;
                     inProgressInstance.ModifiedDateTime = DateTime.Now;
@@ -3541,7 +3541,7 @@ namespace Landetor.PS.Snapshots
             foreach (SnapshotInstance snapshotInstance in snapshotInstances)
             {
                 // We won't log these
-                snapshotInstance.Status = 5;
+                snapshotInstance.Status = (int)ScheduleInstanceStatus.Cancelled;
                 snapshotInstance.StatusDescription = "Cancelled as the Schedule has been disabled!";
                 snapshotInstance.ModifiedByUserName = Thread.CurrentPrincipal.Identity.Name;
                 snapshotInstance.ModifiedDateTime = DateTime.Now;
@@ -3591,7 +3591,7 @@ namespace Landetor.PS.Snapshots
                 nextRunDateTime = snapshotSchedule.NextRunDateTime;
 
                 // Check if this is an immediately run schedule, if it is then we cannot increment it
-                if (snapshotSchedule.FrequencyUnit == 0) // 0 = Run Once
+                if (snapshotSchedule.FrequencyUnit == (int)ScheduleFrequencyUnit.RunOnce)
                 {
                     snapshotSchedule.Enabled = false;
                 }
@@ -3628,7 +3628,7 @@ namespace Landetor.PS.Snapshots
                     }
 
                     // First check if we need to create multiple instances because it's forward scheduling instances, yet no instances have been scheduled to run
-                    if (snapshotSchedule.FrequencyUnit == 0) // 0 = Run Once
+                    if (snapshotSchedule.FrequencyUnit == (int)ScheduleFrequencyUnit.RunOnce)
                     {
                         instancesToAdd = 1;
                     }
@@ -3675,7 +3675,7 @@ namespace Landetor.PS.Snapshots
                         snapshotInstance.ProcessingFinishedDateTime = null;
                         snapshotInstance.ProcessingStartDateTime = null;
                         snapshotInstance.SnapshotTemplateUID = snapshotTemplate.SnapshotTemplateUID;
-                        snapshotInstance.Status = 0; // 0 = Scheduled
+                        snapshotInstance.Status = (int)ScheduleInstanceStatus.Scheduled;
                         snapshotInstance.StatusDescription = "Scheduled for execution";
                         SaveSnapshotInstance(configConnectionItem, snapshotInstance);
                         
