@@ -99,7 +99,7 @@ namespace Landetor.PS.Snapshots.Layouts
 
                 configConnectionItem.SQLServerName = this.txtSQLServerName.Text;
                 configConnectionItem.SQLDatabaseName = this.txtSQLDatabaseName.Text;
-                configConnectionItem.WindowsIntegratedSecurity = (Convert.ToInt32(this.ddlSQLAuthenticationType.SelectedValue) == 1);
+                configConnectionItem.WindowsIntegratedSecurity = (Convert.ToInt32(this.ddlSQLAuthenticationType.SelectedValue) == (int)SQLAuthenticationType.Windows);
                 configConnectionItem.UserName = this.txtDatabaseUserName.Text;
                 configConnectionItem.Password = this.txtDatabasePassword.Text;
 
@@ -120,7 +120,7 @@ namespace Landetor.PS.Snapshots.Layouts
 			{
 				this.txtSQLServerName.Text = configConnectionItem.SQLServerName;
 				this.txtSQLDatabaseName.Text = configConnectionItem.SQLDatabaseName;
-                this.ddlSQLAuthenticationType.SelectedValue = (configConnectionItem.WindowsIntegratedSecurity ? 1 : 0).ToString();
+                this.ddlSQLAuthenticationType.SelectedValue = (configConnectionItem.WindowsIntegratedSecurity ? (int)SQLAuthenticationType.Windows : (int)SQLAuthenticationType.SQL).ToString();
                 this.txtDatabaseUserName.Text = configConnectionItem.UserName;
 			}
 		}

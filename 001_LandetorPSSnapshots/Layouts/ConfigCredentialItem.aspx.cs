@@ -32,7 +32,7 @@ namespace Landetor.PS.Snapshots.Layouts
         protected Button btnCancel;
         protected Label lblInProgressDisabled;
 
-        private ConfigConnectionItem configConectionItem = null;
+        private ConfigConnectionItem configConnectionItem = null;
 
         #endregion
 
@@ -40,7 +40,7 @@ namespace Landetor.PS.Snapshots.Layouts
 
         public ConfigCredentialItem()
         {
-            configConectionItem = ConfigConnectionItem.Load(SPContext.Current.Site);
+            configConnectionItem = ConfigConnectionItem.Load(SPContext.Current.Site);
             this.PreRender += new EventHandler(Page_PreRender);
             this.Load += new System.EventHandler(Page_Load);
         }
@@ -90,7 +90,7 @@ namespace Landetor.PS.Snapshots.Layouts
             {
                 Guid snapshotCredentialUID = new Guid(hdnSnapshotCredentialUID.Value);
 
-                SnapshotManager.DeleteSnapshotCredential(configConectionItem, snapshotCredentialUID);
+                SnapshotManager.DeleteSnapshotCredential(configConnectionItem, snapshotCredentialUID);
 
                 Response.Redirect(Navigator.PreviousPageUrl(this), false);
                 this.Context.ApplicationInstance.CompleteRequest();
@@ -109,14 +109,14 @@ namespace Landetor.PS.Snapshots.Layouts
         {
             Guid snapshotCredentialUID = new Guid(hdnSnapshotCredentialUID.Value);
 
-            string message = SnapshotManager.GetSnapshotConfigurationErrorMessage(configConectionItem, exception.Message);
+            string message = SnapshotManager.GetSnapshotConfigurationErrorMessage(configConnectionItem, exception.Message);
 
             if (string.IsNullOrEmpty(message))
             {
                 message = string.Format("{0}{1}Message : {2}", genericErrorMessage, Environment.NewLine, exception.Message);
             }
 
-            SnapshotManager.WriteSnapshotError(configConectionItem, SnapshotEntityType.Credential, snapshotCredentialUID, exception, message);
+            SnapshotManager.WriteSnapshotError(configConnectionItem, SnapshotEntityType.Credential, snapshotCredentialUID, exception, message);
 
             SPUtility.TransferToErrorPage(message);
         }
@@ -139,7 +139,7 @@ namespace Landetor.PS.Snapshots.Layouts
             }
             else
             {
-                snapshotCredential = SnapshotManager.GetSnapshotCredential(configConectionItem, snapshotCredentialUID);
+                snapshotCredential = SnapshotManager.GetSnapshotCredential(configConnectionItem, snapshotCredentialUID);
 
                 snapshotCredential.ModifiedByUserName = Thread.CurrentPrincipal.Identity.Name;
                 snapshotCredential.ModifiedDateTime = DateTime.Now;
@@ -148,7 +148,7 @@ namespace Landetor.PS.Snapshots.Layouts
             snapshotCredential.UserName = txtUserName.Text;
             snapshotCredential.Password = txtPassword.Text;
 
-            SnapshotManager.SaveSnapshotCredential(configConectionItem, snapshotCredential);
+            SnapshotManager.SaveSnapshotCredential(configConnectionItem, snapshotCredential);
 
         }
 
@@ -162,7 +162,7 @@ namespace Landetor.PS.Snapshots.Layouts
 
             if (snapshotCredentialUID != Guid.Empty)
             {
-                snapshotCredential = SnapshotManager.GetSnapshotCredential(configConectionItem, snapshotCredentialUID);
+                snapshotCredential = SnapshotManager.GetSnapshotCredential(configConnectionItem, snapshotCredentialUID);
             }
             else
             {
@@ -173,9 +173,9 @@ namespace Landetor.PS.Snapshots.Layouts
 
             if (snapshotCredentialUID != Guid.Empty)
             {
-                List<SnapshotInstance> snapshotInstancesInProgres = SnapshotManager.ListSnapshotInstanceThatAreInProgress(configConectionItem);
+                List<SnapshotInstance> snapshotInstancesInProgress = SnapshotManager.ListSnapshotInstanceThatAreInProgress(configConnectionItem);
 
-                if (snapshotInstancesInProgres.Count > 0)
+                if (snapshotInstancesInProgress.Count > 0)
                 {
                     btnSave.Enabled = false;
                     btnDelete.Enabled = false;

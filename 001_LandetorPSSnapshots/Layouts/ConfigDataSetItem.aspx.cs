@@ -53,7 +53,7 @@ namespace Landetor.PS.Snapshots.Layouts
 
         public ConfigDataSetItem()
         {
-            this.ConfigConnection = ConfigConnectionItem.Load(SPContext.Current.Site);
+            this.configConnectionItem = ConfigConnectionItem.Load(SPContext.Current.Site);
             this.PreRender += new EventHandler(this.Page_PreRender);
             this.Load += new EventHandler(this.Page_Load);
         }
@@ -62,7 +62,7 @@ namespace Landetor.PS.Snapshots.Layouts
 
         #region "Variables"
 
-        private ConfigConnectionItem ConfigConnection = null;
+        private ConfigConnectionItem configConnectionItem = null;
 
         #endregion
 
@@ -108,7 +108,7 @@ namespace Landetor.PS.Snapshots.Layouts
             ((HyperLink)e.Item.FindControl(hlkName)).NavigateUrl = Navigator.ConfigIndexPath(SPContext.Current.Site, snapshotIndex.SnapshotDataSetIndexUID, Request.RawUrl);
 
             ((Label)e.Item.FindControl("lblEnabled")).Text = snapshotIndex.Enabled ? yes : no;
-            ((Label)e.Item.FindControl("lblType")).Text = snapshotIndex.Type == 0 ? "Source Primary Key" : "Target Index";
+            ((Label)e.Item.FindControl("lblType")).Text = snapshotIndex.Type == (int)SnapshotIndexType.SourcePrimaryKey ? "Source Primary Key" : "Target Index";
             ((Label)e.Item.FindControl("lblIsUnique")).Text = snapshotIndex.IsUnique ? yes : no;
             ((Label)e.Item.FindControl("lblFieldNames")).Text = snapshotIndex.FieldNames.Replace(System.Environment.NewLine, ", ");
         }
@@ -133,7 +133,7 @@ namespace Landetor.PS.Snapshots.Layouts
             try
             {
                 Guid snapshotDataSetUID = new Guid(this.hdnSnapshotDataSetUID.Value);
-                SnapshotManager.DeleteSnapshotDataSet(this.ConfigConnection, snapshotDataSetUID);
+                SnapshotManager.DeleteSnapshotDataSet(this.configConnectionItem, snapshotDataSetUID);
             }
             catch (Exception ex)
             {
@@ -179,20 +179,20 @@ namespace Landetor.PS.Snapshots.Layouts
         private void SetEnabledState(bool enabled)
         {
             Guid snapshotDataSetUID = new Guid(this.hdnSnapshotDataSetUID.Value);
-            SnapshotDataSet snapshotDataSet = SnapshotManager.GetSnapshotDataSet(this.ConfigConnection, snapshotDataSetUID);
+            SnapshotDataSet snapshotDataSet = SnapshotManager.GetSnapshotDataSet(this.configConnectionItem, snapshotDataSetUID);
             bool enabledStateOriginal = snapshotDataSet.Enabled;
 
             snapshotDataSet.Enabled = enabled;
-            SnapshotManager.SaveSnapshotDataSet(this.ConfigConnection, snapshotDataSet);
+            SnapshotManager.SaveSnapshotDataSet(this.configConnectionItem, snapshotDataSet);
 
             if (enabled && !enabledStateOriginal)
             {
-                SnapshotManager.CreateSnapshotTable(this.ConfigConnection, snapshotDataSet.SnapshotDataSetUID);
+                SnapshotManager.CreateSnapshotTable(this.configConnectionItem, snapshotDataSet.SnapshotDataSetUID);
             }
 
             if (!enabled & enabledStateOriginal)
             {
-                SnapshotManager.DeleteSnapshotTable(this.ConfigConnection, snapshotDataSet.SnapshotDataSetUID);
+                SnapshotManager.DeleteSnapshotTable(this.configConnectionItem, snapshotDataSet.SnapshotDataSetUID);
             }
         }
 
@@ -203,14 +203,14 @@ namespace Landetor.PS.Snapshots.Layouts
         private void ToErrorPage(Exception exception, string genericErrorMessage)
         {
             Guid snapshotDataSetUID = new Guid(this.hdnSnapshotDataSetUID.Value);
-            string message = SnapshotManager.GetSnapshotConfigurationErrorMessage(this.ConfigConnection, exception.Message);
+            string message = SnapshotManager.GetSnapshotConfigurationErrorMessage(this.configConnectionItem, exception.Message);
 
             if (string.IsNullOrEmpty(message))
             {
                 message = string.Format("{0}{1}Message : {2}", genericErrorMessage, Environment.NewLine, exception.Message);
             }
 
-            SnapshotManager.WriteSnapshotError(this.ConfigConnection, SnapshotEntityType.DataSet, snapshotDataSetUID, exception, message);
+            SnapshotManager.WriteSnapshotError(this.configConnectionItem, SnapshotEntityType.DataSet, snapshotDataSetUID, exception, message);
             SPUtility.TransferToErrorPage(message);
         }
 
@@ -241,7 +241,7 @@ namespace Landetor.PS.Snapshots.Layouts
             }
             else
             {
-                snapshotDataSet = SnapshotManager.GetSnapshotDataSet(this.ConfigConnection, snapshotDataSetUID);
+                snapshotDataSet = SnapshotManager.GetSnapshotDataSet(this.configConnectionItem, snapshotDataSetUID);
                 snapshotDataSet.ModifiedByUserName = System.Threading.Thread.CurrentPrincipal.Identity.Name;
                 snapshotDataSet.ModifiedDateTime = DateTime.Now;
             }
@@ -254,7 +254,7 @@ namespace Landetor.PS.Snapshots.Layouts
             snapshotDataSet.TargetTableName = this.txtTargetTableName.Text;
             snapshotDataSet.EnableBlockInserts = true;
 
-            SnapshotManager.SaveSnapshotDataSet(this.ConfigConnection, snapshotDataSet);
+            SnapshotManager.SaveSnapshotDataSet(this.configConnectionItem, snapshotDataSet);
         }
 
         private void WritePage()
@@ -265,7 +265,7 @@ namespace Landetor.PS.Snapshots.Layouts
 
             // List Datasources
             {
-                List<SnapshotDataSource> snapshotDataSourceList = SnapshotManager.ListSnapshotDataSource(this.ConfigConnection);
+                List<SnapshotDataSource> snapshotDataSourceList = SnapshotManager.ListSnapshotDataSource(this.configConnectionItem);
                 this.ddlDataSource.Items.Clear();
                 this.ddlDataSource.Items.Add(new ListItem("[None]", string.Empty));
 
@@ -281,15 +281,15 @@ namespace Landetor.PS.Snapshots.Layouts
 
             if (snapshotDataSetUID != Guid.Empty)
             {
-                snapshotDataSet = SnapshotManager.GetSnapshotDataSet(this.ConfigConnection, snapshotDataSetUID);
-                snapshotIndexList = SnapshotManager.ListSnapshotIndexes(this.ConfigConnection, snapshotDataSetUID);
+                snapshotDataSet = SnapshotManager.GetSnapshotDataSet(this.configConnectionItem, snapshotDataSetUID);
+                snapshotIndexList = SnapshotManager.ListSnapshotIndexes(this.configConnectionItem, snapshotDataSetUID);
 
                 this.btnEnable.Enabled = !snapshotDataSet.Enabled;
                 this.btnDisable.Enabled = snapshotDataSet.Enabled;
                 this.btnSave.Enabled = !snapshotDataSet.Enabled;
 
                 {
-                    List<SnapshotInstance> snapshotInstanceList = SnapshotManager.ListSnapshotInstanceThatAreInProgress(this.ConfigConnection);
+                    List<SnapshotInstance> snapshotInstanceList = SnapshotManager.ListSnapshotInstanceThatAreInProgress(this.configConnectionItem);
 
                     if (snapshotInstanceList.Count > 0)
                     {

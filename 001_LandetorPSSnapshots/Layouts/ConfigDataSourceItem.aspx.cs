@@ -205,9 +205,9 @@ namespace Landetor.PS.Snapshots.Layouts
             {
                 snapshotDataSource = SnapshotManager.GetSnapshotDataSource(configConnectionItem, snapshotDataSourceUID);
 
-                List<SnapshotInstance> snapshotInstancesInProgres = SnapshotManager.ListSnapshotInstanceThatAreInProgress(configConnectionItem);
+                List<SnapshotInstance> snapshotInstancesInProgress = SnapshotManager.ListSnapshotInstanceThatAreInProgress(configConnectionItem);
 
-                if (snapshotInstancesInProgres.Count > 0)
+                if (snapshotInstancesInProgress.Count > 0)
                 {
                     btnSave.Enabled = false;
                     btnDelete.Enabled = false;

@@ -287,7 +287,7 @@ namespace Landetor.PS.Snapshots.Layouts
             }
 
             txtName.Text = snapshotIndexData.Name;
-            ddlType.SelectedValue = ((int)snapshotIndexData.Type).ToString();
+            ddlType.SelectedValue = snapshotIndexData.Type.ToString();
             chkIsUnique.Checked = snapshotIndexData.IsUnique;
             txtFieldNames.Text = snapshotIndexData.FieldNames;
             txtViolationErrormessage.Text = snapshotIndexData.ViolationUserMessage;

@@ -214,9 +214,9 @@ namespace Landetor.PS.Snapshots.Layouts
 
         private void WritePage()
         {
-            Guid snapshotScheudleUID = new Guid(Request.QueryString["SnapshotScheduleUID"]);
+            Guid snapshotScheduleUID = new Guid(Request.QueryString["SnapshotScheduleUID"]);
 
-            hdnSnapshotScheduleUID.Value = snapshotScheudleUID.ToString();
+            hdnSnapshotScheduleUID.Value = snapshotScheduleUID.ToString();
 
             //Get the frequency unit drop down options
             ddlFrequencyUnit.Items.Clear();
@@ -230,9 +230,9 @@ namespace Landetor.PS.Snapshots.Layouts
             //Create as blank or load the details from the store
             SnapshotSchedule snapshotScheduleData = null;
 
-            if (snapshotScheudleUID != System.Guid.Empty)
+            if (snapshotScheduleUID != System.Guid.Empty)
             {
-                snapshotScheduleData = SnapshotManager.GetSnapshotSchedule(connectionItem, snapshotScheudleUID);
+                snapshotScheduleData = SnapshotManager.GetSnapshotSchedule(connectionItem, snapshotScheduleUID);
 
                 btnEnable.Enabled = !snapshotScheduleData.Enabled;
                 btnDisable.Enabled = snapshotScheduleData.Enabled;

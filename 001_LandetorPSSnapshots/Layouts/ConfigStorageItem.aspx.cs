@@ -77,8 +77,6 @@ namespace Landetor.PS.Snapshots.Layouts
 
         public void btnSave_Click(object sender, EventArgs e)
         {
-            string returnUrl;
-
             try
             {
                 this.SavePage();
@@ -88,8 +86,7 @@ namespace Landetor.PS.Snapshots.Layouts
                 this.ToErrorPage(ex, "A error occurred attempting to save a Storage Database.");
             }
 
-            returnUrl = Navigator.PreviousPageUrl(this);
-            Response.Redirect(returnUrl, false);
+            Response.Redirect(Navigator.PreviousPageUrl(this), false);
             this.Context.ApplicationInstance.CompleteRequest();
         }
 

@@ -77,9 +77,8 @@ namespace Landetor.PS.Snapshots.Layouts
         {
             SnapshotStorage snapshotStorage = (SnapshotStorage)e.Item.DataItem;
             string navigateUrl = Navigator.ConfigStorageItemPath(SPContext.Current.Site, snapshotStorage.SnapshotStorageUID, Request.RawUrl);
-            string text = snapshotStorage.Name;
 
-            ((HyperLink)e.Item.FindControl("hlkName")).Text = text;
+            ((HyperLink)e.Item.FindControl("hlkName")).Text = snapshotStorage.Name;
             ((HyperLink)e.Item.FindControl("hlkName")).NavigateUrl = navigateUrl;
             ((Label)e.Item.FindControl("lblServerName")).Text = snapshotStorage.SQLServerName;
             ((Label)e.Item.FindControl("lblDatabaseName")).Text = snapshotStorage.SQLDatabaseName;

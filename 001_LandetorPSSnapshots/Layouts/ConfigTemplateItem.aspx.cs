@@ -58,11 +58,11 @@ namespace Landetor.PS.Snapshots.Layouts
 		protected DropDownList ddlInstanceDeletionType;
         protected Repeater rptDatasets;
 
-        private ConfigConnectionItem ConfigConnectionItem = null;
+        private ConfigConnectionItem configConnectionItem = null;
 
         public ConfigTemplateItem()
 		{
-            this.ConfigConnectionItem = ConfigConnectionItem.Load(SPContext.Current.Site);
+            this.configConnectionItem = ConfigConnectionItem.Load(SPContext.Current.Site);
 
             this.PreRender += new EventHandler(this.Page_PreRender);
             this.Load += new EventHandler(this.Page_Load);
@@ -101,7 +101,7 @@ namespace Landetor.PS.Snapshots.Layouts
 		private void rptDatasets_ItemDataBound(object sender, RepeaterItemEventArgs e)
 		{
             SnapshotDataSet snapshotDataSet = (SnapshotDataSet)e.Item.DataItem;
-			SnapshotDataSource snapshotDataSource = SnapshotManager.GetSnapshotDataSource(this.ConfigConnectionItem, snapshotDataSet.SnapshotDataSourceUID);
+			SnapshotDataSource snapshotDataSource = SnapshotManager.GetSnapshotDataSource(this.configConnectionItem, snapshotDataSet.SnapshotDataSourceUID);
 
 			string controlID = "hlkName";
 			((HyperLink)e.Item.FindControl(controlID)).Text = snapshotDataSet.Name;
@@ -132,7 +132,7 @@ namespace Landetor.PS.Snapshots.Layouts
             try
             {
                 Guid snapshotTemplateUID = new Guid(this.hdnSnapshotTemplateUID.Value);
-                SnapshotManager.DeleteSnapshotTemplate(this.ConfigConnectionItem, snapshotTemplateUID);
+                SnapshotManager.DeleteSnapshotTemplate(this.configConnectionItem, snapshotTemplateUID);
             }
             catch (Exception ex)
             {
@@ -176,21 +176,21 @@ namespace Landetor.PS.Snapshots.Layouts
         private void SetEnabledState(bool enabled)
         {
             Guid snapshotTemplateUID = new Guid(this.hdnSnapshotTemplateUID.Value);
-            SnapshotTemplate snapshotTemplate = SnapshotManager.GetSnapshotTemplate(this.ConfigConnectionItem, snapshotTemplateUID);
+            SnapshotTemplate snapshotTemplate = SnapshotManager.GetSnapshotTemplate(this.configConnectionItem, snapshotTemplateUID);
             snapshotTemplate.Enabled = enabled;
 
-            SnapshotManager.SaveSnapshotTemplate(this.ConfigConnectionItem, snapshotTemplate);
+            SnapshotManager.SaveSnapshotTemplate(this.configConnectionItem, snapshotTemplate);
         }
 
         private void ToErrorPage(Exception exception, string genericErrorMessage)
         {
             Guid snapshotTemplateUID = new Guid(this.hdnSnapshotTemplateUID.Value);
 
-            string message = SnapshotManager.GetSnapshotConfigurationErrorMessage(this.ConfigConnectionItem, exception.Message);
+            string message = SnapshotManager.GetSnapshotConfigurationErrorMessage(this.configConnectionItem, exception.Message);
             if (string.IsNullOrEmpty(message))
                 message = string.Format("{0}{1}Message : {2}", genericErrorMessage, System.Environment.NewLine, exception.Message);
 
-            SnapshotManager.WriteSnapshotError(this.ConfigConnectionItem, SnapshotEntityType.Template, snapshotTemplateUID, exception, message);
+            SnapshotManager.WriteSnapshotError(this.configConnectionItem, SnapshotEntityType.Template, snapshotTemplateUID, exception, message);
             SPUtility.TransferToErrorPage(message);
         }
 
@@ -212,7 +212,7 @@ namespace Landetor.PS.Snapshots.Layouts
 			}
 			else
 			{
-                snapshotTemplate = SnapshotManager.GetSnapshotTemplate(this.ConfigConnectionItem, snapshotTemplateUID);
+                snapshotTemplate = SnapshotManager.GetSnapshotTemplate(this.configConnectionItem, snapshotTemplateUID);
                 snapshotTemplate.ModifiedByUserName = System.Threading.Thread.CurrentPrincipal.Identity.Name;
                 snapshotTemplate.ModifiedDateTime = System.DateTime.Now;
 			}
@@ -230,7 +230,7 @@ namespace Landetor.PS.Snapshots.Layouts
             snapshotTemplate.AllowReRunAndOverWriteLastSnapshot = false;
             snapshotTemplate.InstanceDeletionType = Conversion.NullToInteger(this.ddlInstanceDeletionType.SelectedValue, 0);
 
-            SnapshotManager.SaveSnapshotTemplate(this.ConfigConnectionItem, snapshotTemplate);
+            SnapshotManager.SaveSnapshotTemplate(this.configConnectionItem, snapshotTemplate);
 		}
 
 		private void WritePage()
@@ -238,7 +238,7 @@ namespace Landetor.PS.Snapshots.Layouts
 			Guid snapshotTemplateUID = new Guid(this.Request.QueryString["SnapshotTemplateUID"]);
 			this.hdnSnapshotTemplateUID.Value = snapshotTemplateUID.ToString();
 
-            var snapshotStorageCollection = SnapshotManager.ListSnapshotStorage(this.ConfigConnectionItem);
+            var snapshotStorageCollection = SnapshotManager.ListSnapshotStorage(this.configConnectionItem);
 			this.ddlSnapshotStorage.Items.Clear();
 			this.ddlSnapshotStorage.Items.Add(new ListItem("[None]", string.Empty));
             foreach (SnapshotStorage snapshotStorage in snapshotStorageCollection)
@@ -246,7 +246,7 @@ namespace Landetor.PS.Snapshots.Layouts
 				this.ddlSnapshotStorage.Items.Add(new ListItem(snapshotStorage.Name, snapshotStorage.SnapshotStorageUID.ToString()));
 			}
 
-            var snapshotScheduleCollection = SnapshotManager.ListSnapshotSchedule(this.ConfigConnectionItem);
+            var snapshotScheduleCollection = SnapshotManager.ListSnapshotSchedule(this.configConnectionItem);
 			this.ddlSnapshotSchedule.Items.Clear();
 			this.ddlSnapshotSchedule.Items.Add(new ListItem("[None]", string.Empty));
             foreach (SnapshotSchedule snapshotSchedule in snapshotScheduleCollection)
@@ -266,7 +266,7 @@ namespace Landetor.PS.Snapshots.Layouts
 
 			if (snapshotTemplateUID != Guid.Empty)
 			{
-                snapshotTemplate = SnapshotManager.GetSnapshotTemplate(this.ConfigConnectionItem, snapshotTemplateUID);
+                snapshotTemplate = SnapshotManager.GetSnapshotTemplate(this.configConnectionItem, snapshotTemplateUID);
 
                 this.btnSave.Enabled = !snapshotTemplate.Enabled;
                 this.btnEnable.Enabled = !snapshotTemplate.Enabled;
@@ -302,9 +302,9 @@ namespace Landetor.PS.Snapshots.Layouts
 
 			if (snapshotTemplateUID != Guid.Empty)
 			{
-                snapshotDataSetCollection = SnapshotManager.ListSnapshotTemplateDataSets(this.ConfigConnectionItem, snapshotTemplateUID);
+                snapshotDataSetCollection = SnapshotManager.ListSnapshotTemplateDataSets(this.configConnectionItem, snapshotTemplateUID);
 
-                List<SnapshotInstance> snapshotInstanceCollection = SnapshotManager.ListSnapshotInstanceThatAreInProgress(this.ConfigConnectionItem);
+                List<SnapshotInstance> snapshotInstanceCollection = SnapshotManager.ListSnapshotInstanceThatAreInProgress(this.configConnectionItem);
                 if (snapshotInstanceCollection.Count > 0)
 				{
 					this.btnSave.Enabled = false;

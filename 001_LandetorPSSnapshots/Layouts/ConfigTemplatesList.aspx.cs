@@ -20,7 +20,7 @@ namespace Landetor.PS.Snapshots.Layouts
         protected UserControl ifcSnapshotTemplates;
         protected Repeater rptSnapshotTemplates;
 
-        private ConfigConnectionItem configConnetionItem = null;
+        private ConfigConnectionItem configConnectionItem = null;
 
         public ConfigTemplatesList()
         {
@@ -32,7 +32,7 @@ namespace Landetor.PS.Snapshots.Layouts
         {
             if (!this.IsPostBack)
             {
-                configConnetionItem = SnapshotManager.LoadAndTestConnection(SPContext.Current.Site);
+                configConnectionItem = SnapshotManager.LoadAndTestConnection(SPContext.Current.Site);
 
                 this.btnSection.ShowStandardCancelButton = false;
 
@@ -51,7 +51,7 @@ namespace Landetor.PS.Snapshots.Layouts
             }
             else
             {
-                configConnetionItem = ConfigConnectionItem.Load(SPContext.Current.Site);
+                configConnectionItem = ConfigConnectionItem.Load(SPContext.Current.Site);
             }
         }
 
@@ -69,8 +69,8 @@ namespace Landetor.PS.Snapshots.Layouts
             SnapshotTemplate snapshotTemplate = (SnapshotTemplate)e.Item.DataItem;
             string snapshotTemplatePath = Navigator.ConfigTemplatePath(SPContext.Current.Site, snapshotTemplate.SnapshotTemplateUID, this.Request.RawUrl);
 
-            SnapshotSchedule snapshotSchedule = SnapshotManager.GetSnapshotSchedule(configConnetionItem, snapshotTemplate.SnapshotScheduleUID);
-            SnapshotStorage snapshotStorage = SnapshotManager.GetSnapshotStorage(configConnetionItem, snapshotTemplate.SnapshotStorageUID);
+            SnapshotSchedule snapshotSchedule = SnapshotManager.GetSnapshotSchedule(configConnectionItem, snapshotTemplate.SnapshotScheduleUID);
+            SnapshotStorage snapshotStorage = SnapshotManager.GetSnapshotStorage(configConnectionItem, snapshotTemplate.SnapshotStorageUID);
 
             string snapshotTemplateName = snapshotTemplate.Name;
 
@@ -85,7 +85,7 @@ namespace Landetor.PS.Snapshots.Layouts
 
         private void WritePage()
         {
-            var snapshotTemplateCollection = SnapshotManager.ListSnapshotTemplates(configConnetionItem);
+            var snapshotTemplateCollection = SnapshotManager.ListSnapshotTemplates(configConnectionItem);
 
             // Bind list to repeater
             this.rptSnapshotTemplates.DataSource = snapshotTemplateCollection;
