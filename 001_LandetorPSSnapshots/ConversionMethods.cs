@@ -173,13 +173,13 @@ namespace Landetor.PS.Snapshots
                 return string.Empty;
             }
 
-            XmlSerializer vobjszrXML = new XmlSerializer(vobjAnyObject.GetType());
+            XmlSerializer vobjXmlSerializer = new XmlSerializer(vobjAnyObject.GetType());
 
-            using (StringWriter vobjPRSM_StringWriter = new StringWriter())
+            using (StringWriter vobjStringWriter = new StringWriter())
             {
-                vobjszrXML.Serialize(vobjPRSM_StringWriter, vobjAnyObject);
+                vobjXmlSerializer.Serialize(vobjStringWriter, vobjAnyObject);
 
-                return vobjPRSM_StringWriter.GetStringBuilder().ToString();
+                return vobjStringWriter.GetStringBuilder().ToString();
             }
         }
 
@@ -193,7 +193,7 @@ namespace Landetor.PS.Snapshots
                 return null;
             }
 
-            XmlSerializer vobjszrXML = new XmlSerializer(vobjType);
+            XmlSerializer vobjXmlSerializer = new XmlSerializer(vobjType);
 
             StringReader vobjStringReader = new StringReader(xml);
 
@@ -203,7 +203,7 @@ namespace Landetor.PS.Snapshots
 
             using (XmlReader vobjXmlReader = XmlReader.Create(vobjStringReader, vobjReaderSettings))
             {
-                return vobjszrXML.Deserialize(vobjXmlReader);
+                return vobjXmlSerializer.Deserialize(vobjXmlReader);
             }
         }
     }

@@ -17,7 +17,6 @@ using Microsoft.SharePoint.Security;
 using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.WebPartPages;
-using System.Web.UI.WebControls.WebParts;
 using System.Net;
 
 

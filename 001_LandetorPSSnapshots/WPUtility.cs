@@ -29,18 +29,18 @@ namespace Landetor.PS.Snapshots
         public static void SetDropDownSelectedValue(DropDownList vddlDropdownList, string vstrValue)
         {
             int count;
-            string sSource_req;
+            string strItemValue;
 
             vstrValue = vstrValue.ToLower();
-            ListItemCollection objSource_Req = vddlDropdownList.Items;
-            count = objSource_Req.Count;
+            ListItemCollection objItems = vddlDropdownList.Items;
+            count = objItems.Count;
             for (int i = 0; i < count; i++)
             {
-                sSource_req = Conversion.NullToString(objSource_Req[i].Value, string.Empty).ToLower();
-                if (sSource_req == vstrValue)
+                strItemValue = Conversion.NullToString(objItems[i].Value, string.Empty).ToLower();
+                if (strItemValue == vstrValue)
                 {
                     vddlDropdownList.ClearSelection();
-                    objSource_Req[i].Selected = true;
+                    objItems[i].Selected = true;
                     break;
 
                 }
@@ -571,22 +571,22 @@ namespace Landetor.PS.Snapshots
         /// <returns></returns>
         public static Table CreateSettingsMenuTable(string vstrControlID, int vintRows, int vintColumns)
         {
-            Table vobjSectiion = CreateTable(vstrControlID, vintRows, vintColumns);
-            vobjSectiion.CssClass = "ms-propertysheet";
-            vobjSectiion.CellSpacing = 2;
-            vobjSectiion.CellPadding = 1;
-            vobjSectiion.BorderWidth = 0;
-            vobjSectiion.Attributes.Add("style", "height:100%;");
+            Table vobjSection = CreateTable(vstrControlID, vintRows, vintColumns);
+            vobjSection.CssClass = "ms-propertysheet";
+            vobjSection.CellSpacing = 2;
+            vobjSection.CellPadding = 1;
+            vobjSection.BorderWidth = 0;
+            vobjSection.Attributes.Add("style", "height:100%;");
 
-            foreach (TableRow objRow in vobjSectiion.Rows)
+            foreach (TableRow objRow in vobjSection.Rows)
             {
                 foreach (TableCell objCell in objRow.Cells)
                 {
-                    objCell.Attributes.Add("style", "vertical-align:top;width:" + Convert.ToInt32(100 / vintColumns).ToString() + "%;");
+                    objCell.Attributes.Add("style", "vertical-align:top;width:" + (100 / vintColumns).ToString() + "%;");
                 }
             }
 
-            return vobjSectiion;
+            return vobjSection;
         }
 
         /// <summary>
@@ -599,28 +599,28 @@ namespace Landetor.PS.Snapshots
         /// <returns></returns>
         public static Table CreateSettingsMenuSection(string vstrControlID, string vstrTitle, int vintRows, ref Table rtblSubSectionTable)
         {
-            Table vobjSectiion = CreateTable(vstrControlID, 4, 1);
-            vobjSectiion.BorderWidth = 0;
-            vobjSectiion.CellSpacing = 2;
-            vobjSectiion.CellPadding = 2;
-            vobjSectiion.CssClass = "ms-propertysheet";
-            vobjSectiion.Attributes.Add("style", "width: 100%");
+            Table vobjSection = CreateTable(vstrControlID, 4, 1);
+            vobjSection.BorderWidth = 0;
+            vobjSection.CellSpacing = 2;
+            vobjSection.CellPadding = 2;
+            vobjSection.CssClass = "ms-propertysheet";
+            vobjSection.Attributes.Add("style", "width: 100%");
 
             //Section Title
-            vobjSectiion.Rows[0].Cells[0].Wrap = false;
-            vobjSectiion.Rows[0].Cells[0].CssClass = "ms-linksectionheader";
-            vobjSectiion.Rows[0].Cells[0].Attributes.Add("style", "padding: 4px;");
-            vobjSectiion.Rows[0].Cells[0].Attributes.Add("width", "100%");
-            vobjSectiion.Rows[0].Cells[0].Controls.Add(WPUtility.CreateLiteral("<H3 class='ms-standardheader'>" + vstrTitle + "</H3>"));
+            vobjSection.Rows[0].Cells[0].Wrap = false;
+            vobjSection.Rows[0].Cells[0].CssClass = "ms-linksectionheader";
+            vobjSection.Rows[0].Cells[0].Attributes.Add("style", "padding: 4px;");
+            vobjSection.Rows[0].Cells[0].Attributes.Add("width", "100%");
+            vobjSection.Rows[0].Cells[0].Controls.Add(WPUtility.CreateLiteral("<H3 class='ms-standardheader'>" + vstrTitle + "</H3>"));
 
             //Divider
-            vobjSectiion.Rows[1].Cells[0].Attributes.Add("height", "1px");
-            vobjSectiion.Rows[1].Cells[0].Controls.Add(WPUtility.CreateBlankImage(1, 1));
+            vobjSection.Rows[1].Cells[0].Attributes.Add("height", "1px");
+            vobjSection.Rows[1].Cells[0].Controls.Add(WPUtility.CreateBlankImage(1, 1));
 
             //SubSection Table
-            vobjSectiion.Rows[2].Cells[0].Attributes.Add("width", "100%");
-            vobjSectiion.Rows[2].Cells[0].Attributes.Add("style", "padding: 0px 4px 4px 4px;");
-            vobjSectiion.Rows[2].Cells[0].ColumnSpan = 2;
+            vobjSection.Rows[2].Cells[0].Attributes.Add("width", "100%");
+            vobjSection.Rows[2].Cells[0].Attributes.Add("style", "padding: 0px 4px 4px 4px;");
+            vobjSection.Rows[2].Cells[0].ColumnSpan = 2;
 
             //Create Rows
             Table vobjSubSection = WPUtility.CreateTable(vstrControlID + "_SubSection", vintRows, 2);
@@ -644,14 +644,14 @@ namespace Landetor.PS.Snapshots
             }
 
             //Add to the overall settings menu
-            vobjSectiion.Rows[2].Cells[0].Controls.Add(vobjSubSection);
+            vobjSection.Rows[2].Cells[0].Controls.Add(vobjSubSection);
             rtblSubSectionTable = vobjSubSection;
 
             //Pack a blank line at the end to make it look good
-            vobjSectiion.Rows[3].Cells[0].Attributes.Add("height", "15px");
-            vobjSectiion.Rows[3].Cells[0].Controls.Add(WPUtility.CreateBlankImage(1, 15));
+            vobjSection.Rows[3].Cells[0].Attributes.Add("height", "15px");
+            vobjSection.Rows[3].Cells[0].Controls.Add(WPUtility.CreateBlankImage(1, 15));
 
-            return vobjSectiion;
+            return vobjSection;
         }
     }
 }
