@@ -137,8 +137,7 @@ namespace Landetor.SPF.Fields.Counter.Layouts.Landetor.SPF.Fields.Counter
 
         protected override void OnLoad(EventArgs e)
         {
-            System.Data.DataTable dtbGridSeedsData = this.GridSeedsData;
-            this.GridSeedsData = dtbGridSeedsData;
+            this.GridSeedsData = this.GridSeedsData;
 
             if (!this.IsPostBack)
             {
@@ -148,8 +147,7 @@ namespace Landetor.SPF.Fields.Counter.Layouts.Landetor.SPF.Fields.Counter
                 //Bind data to grid columns.
                 DataBindGridColumns();
 
-                System.Data.DataTable dtbTempSeedsTableHolder = CreateSeedsDataTable();
-                GetCounters(dtbTempSeedsTableHolder);
+                GetCounters(CreateSeedsDataTable());
             }
 
             base.OnLoad(e);
@@ -430,7 +428,7 @@ namespace Landetor.SPF.Fields.Counter.Layouts.Landetor.SPF.Fields.Counter
             this.GridSeedsData = this.GridSeedsData;
         }
 
-        private bool IsValidData(GridViewRow vobjNewRow, int vintRowId)
+        private bool IsValidData(GridViewRow vobjNewRow, int vintRowIndex)
         {
             string strNewRowSeedName = this.getSeedNameFromGridRow(vobjNewRow);
             string strNewRowSeedScope = this.getSeedScopeFromGridRow(vobjNewRow);
@@ -441,15 +439,15 @@ namespace Landetor.SPF.Fields.Counter.Layouts.Landetor.SPF.Fields.Counter
                 return false;
             }
 
-            for (int intGridRowCount = 0; intGridRowCount < this.spgSeedsList.Rows.Count; intGridRowCount++)
+            for (int intGridRowIndex = 0; intGridRowIndex < this.spgSeedsList.Rows.Count; intGridRowIndex++)
             {
-                if (intGridRowCount != vintRowId)
+                if (intGridRowIndex != vintRowIndex)
                 {
-                    GridViewRow objExistringRow = this.spgSeedsList.Rows[intGridRowCount];
-                    string strExistringRowSeedName = this.getSeedNameFromGridRow(objExistringRow);
-                    string strExistringRowSeedType = this.getSeedScopeFromGridRow(objExistringRow);
+                    GridViewRow objExistingRow = this.spgSeedsList.Rows[intGridRowIndex];
+                    string strExistingRowSeedName = this.getSeedNameFromGridRow(objExistingRow);
+                    string strExistingRowSeedScope = this.getSeedScopeFromGridRow(objExistingRow);
 
-                    if (strNewRowSeedName + strNewRowSeedScope == strExistringRowSeedName + strExistringRowSeedType)
+                    if (strNewRowSeedName + strNewRowSeedScope == strExistingRowSeedName + strExistingRowSeedScope)
                     {
                         this.lblValidationError.Text = "Seed with the same name in the same scope already exists.";
                         return false;
@@ -622,20 +620,20 @@ namespace Landetor.SPF.Fields.Counter.Layouts.Landetor.SPF.Fields.Counter
             }
         }
 
-        #region Convery To / From String
+        #region Convert To / From String
 
         private System.Data.DataTable StringToDataTable(string strDataTable)
         {
             System.Data.DataTable objDataTable = null;
-            DataSet pobjDataSet = new DataSet();
+            DataSet objDataSet = new DataSet();
             try
             {
                 StringReader srMemoryXML = new StringReader(strDataTable);
                 XmlReaderSettings objReaderSettings = new XmlReaderSettings();
                 objReaderSettings.DtdProcessing = DtdProcessing.Prohibit;
                 objReaderSettings.XmlResolver = null;
-                pobjDataSet.ReadXml(XmlReader.Create(srMemoryXML, objReaderSettings));
-                objDataTable = pobjDataSet.Tables[0];
+                objDataSet.ReadXml(XmlReader.Create(srMemoryXML, objReaderSettings));
+                objDataTable = objDataSet.Tables[0];
             }
             catch
             {
@@ -668,9 +666,9 @@ namespace Landetor.SPF.Fields.Counter.Layouts.Landetor.SPF.Fields.Counter
             {
                 // The list is handed out, so its site and web are not disposed here: disposing the site closes its webs.
                 SPSite currentElevatedSPSite = new SPSite(strCurrentSPSiteUrl);
-                Guid guidSPWebURL = new Guid(SPEncode.HtmlDecode(this.Request.QueryString["Web"]));
+                Guid guidSPWebID = new Guid(SPEncode.HtmlDecode(this.Request.QueryString["Web"]));
 
-                SPWeb currentElevatedSPWeb = currentElevatedSPSite.AllWebs[guidSPWebURL];
+                SPWeb currentElevatedSPWeb = currentElevatedSPSite.AllWebs[guidSPWebID];
                 // The web and its seeds are read elevated: only for a user who may view the web.
                 if (!currentElevatedSPWeb.DoesUserHavePermissions(SPContext.Current.Web.CurrentUser.LoginName, SPBasePermissions.ViewPages))
                 {
@@ -678,8 +676,8 @@ namespace Landetor.SPF.Fields.Counter.Layouts.Landetor.SPF.Fields.Counter
                 }
                 if (!string.IsNullOrEmpty(this.Request.QueryString["List"]))
                 {
-                    Guid guidSPListURL = new Guid(SPEncode.HtmlDecode(this.Request.QueryString["List"]));
-                    splCurrentList = currentElevatedSPWeb.Lists[guidSPListURL];
+                    Guid guidSPListID = new Guid(SPEncode.HtmlDecode(this.Request.QueryString["List"]));
+                    splCurrentList = currentElevatedSPWeb.Lists[guidSPListID];
                 }
             });
 
@@ -701,8 +699,8 @@ namespace Landetor.SPF.Fields.Counter.Layouts.Landetor.SPF.Fields.Counter
                 {
                     // The web is handed out, so its site is not disposed here: disposing the site closes its webs.
                     SPSite currentElevatedSPSite = new SPSite(strCurrentSPSiteUrl);
-                    Guid guidSPWebURL = new Guid(SPEncode.HtmlDecode(this.Request.QueryString["Web"]));
-                    objListParentWeb = currentElevatedSPSite.AllWebs[guidSPWebURL];
+                    Guid guidSPWebID = new Guid(SPEncode.HtmlDecode(this.Request.QueryString["Web"]));
+                    objListParentWeb = currentElevatedSPSite.AllWebs[guidSPWebID];
                 });
 
                 return objListParentWeb;
@@ -744,12 +742,12 @@ namespace Landetor.SPF.Fields.Counter.Layouts.Landetor.SPF.Fields.Counter
             SPList currentList = this.GetCurrentList();
             SPWeb listParentWeb = this.GetCurrentListParentWeb(currentList);
 
-            string scPrefix = Class.Utility.TAFieldCounterUtility.GetSeedKeyPrefix(SPScope.SiteCollection, currentList, listParentWeb);
+            string strSiteCollectionScopePrefix = Class.Utility.TAFieldCounterUtility.GetSeedKeyPrefix(SPScope.SiteCollection, currentList, listParentWeb);
             SPWeb rootWeb = listParentWeb.Site.RootWeb;
 
             foreach (string key in rootWeb.Properties.Keys)
             {
-                if (key.StartsWith(scPrefix))
+                if (key.StartsWith(strSiteCollectionScopePrefix))
                 {
                     string seedValue = rootWeb.Properties[key];
                     AddSeedToDataTable(vdtbSeedsTable, seedValue);
@@ -766,7 +764,7 @@ namespace Landetor.SPF.Fields.Counter.Layouts.Landetor.SPF.Fields.Counter
 
                 if (seedArray.Length > 0)
                 {
-                    newSeedRow[mstr_TblColName_SeedName] = seedArray[0];
+                    newSeedRow[mstr_TblColName_SeedName] = seedArray[mint_PropBag_SeedName_Pos];
                 }
                 else
                 {
@@ -774,7 +772,7 @@ namespace Landetor.SPF.Fields.Counter.Layouts.Landetor.SPF.Fields.Counter
                 }
                 if (seedArray.Length > 1)
                 {
-                    newSeedRow[mstr_TblColName_Scope] = seedArray[1];
+                    newSeedRow[mstr_TblColName_Scope] = seedArray[mint_PropBag_Scope_Pos];
                 }
                 else
                 {
@@ -784,7 +782,7 @@ namespace Landetor.SPF.Fields.Counter.Layouts.Landetor.SPF.Fields.Counter
                 int nextValue = 0;
                 if (seedArray.Length > 2)
                 {
-                    if (int.TryParse(seedArray[2], out nextValue))
+                    if (int.TryParse(seedArray[mint_PropBag_NextValue_Pos], out nextValue))
                     {
                         newSeedRow[mstr_TblColName_NextValue] = (nextValue + 1).ToString();
                     }
@@ -800,7 +798,7 @@ namespace Landetor.SPF.Fields.Counter.Layouts.Landetor.SPF.Fields.Counter
 
                 if (seedArray.Length > 3)
                 {
-                    newSeedRow[mstr_TblColName_Prefix] = seedArray[3];
+                    newSeedRow[mstr_TblColName_Prefix] = seedArray[mint_PropBag_Prefix_Pos];
                 }
                 else
                 {
@@ -808,7 +806,7 @@ namespace Landetor.SPF.Fields.Counter.Layouts.Landetor.SPF.Fields.Counter
                 }
                 if (seedArray.Length > 4)
                 {
-                    newSeedRow[mstr_TblColName_Width] = seedArray[4];
+                    newSeedRow[mstr_TblColName_Width] = seedArray[mint_PropBag_Width_Pos];
                 }
                 else
                 {
@@ -820,8 +818,7 @@ namespace Landetor.SPF.Fields.Counter.Layouts.Landetor.SPF.Fields.Counter
             }
             else
             {
-                System.Data.DataRow newSeedRow;
-                newSeedRow = vdtbSeedsTable.NewRow();
+                System.Data.DataRow newSeedRow = vdtbSeedsTable.NewRow();
                 newSeedRow[mstr_TblColName_SeedName] = string.Empty;
                 newSeedRow[mstr_TblColName_Scope] = SPScope.List.ToString();
                 newSeedRow[mstr_TblColName_NextValue] = "1";
@@ -868,9 +865,7 @@ namespace Landetor.SPF.Fields.Counter.Layouts.Landetor.SPF.Fields.Counter
             SPWeb listParentWeb = this.GetCurrentListParentWeb(currentList);
             try
             {
-                string strCounterSeedKey = string.Empty;
-
-                strCounterSeedKey = this.GetCounterUniqueKey(scope, currentList, listParentWeb, seedRowData[mstr_TblColName_SeedName].ToString());
+                string strCounterSeedKey = this.GetCounterUniqueKey(scope, currentList, listParentWeb, seedRowData[mstr_TblColName_SeedName].ToString());
 
                 int nextValue;
                 if (!int.TryParse(seedRowData[mstr_TblColName_NextValue].ToString(), out nextValue))
@@ -972,8 +967,7 @@ namespace Landetor.SPF.Fields.Counter.Layouts.Landetor.SPF.Fields.Counter
                             }
                             bool allowUnsafeUpdates = elevatedWeb.AllowUnsafeUpdates;
                             elevatedWeb.AllowUnsafeUpdates = true;
-                            string key = string.Empty;
-                            key = GetCounterUniqueKey(scope, currentList, listWeb, deletedDataRow[mstr_TblColName_SeedName].ToString());
+                            string key = GetCounterUniqueKey(scope, currentList, listWeb, deletedDataRow[mstr_TblColName_SeedName].ToString());
 
 
                             if (elevatedWeb.Properties.ContainsKey(key))
