@@ -129,9 +129,9 @@ namespace Landetor.SPF.Fields.Counter
 
         public string GetSeedKey()
         {
-            SPScope chScope = this.GetSeedScope();
-            string strSeedKeyPrefix = TAFieldCounterUtility.GetSeedKeyPrefix(chScope, this.ParentList, this.ParentList.ParentWeb);
-            switch (chScope)
+            SPScope enmScope = this.GetSeedScope();
+            string strSeedKeyPrefix = TAFieldCounterUtility.GetSeedKeyPrefix(enmScope, this.ParentList, this.ParentList.ParentWeb);
+            switch (enmScope)
             {
                 case SPScope.List:
                     return (strSeedKeyPrefix + this.SeedName).ToLower();
@@ -140,7 +140,7 @@ namespace Landetor.SPF.Fields.Counter
                 case SPScope.SiteCollection:
                     return (strSeedKeyPrefix + this.SeedName).ToLower();
                 default:
-                    throw new NotSupportedException("Scope " + chScope.ToString() + " is not supported.");
+                    throw new NotSupportedException("Scope " + enmScope.ToString() + " is not supported.");
             }
         }
 
@@ -305,7 +305,7 @@ namespace Landetor.SPF.Fields.Counter
         /// </summary>
         private void SaveProperties()
         {
-            // Set all the properties from the internal custom property collection to the SPField parent FieldAgent.
+            // Set all the properties from the internal custom property collection to the SPField base class.
             foreach (string strPropertyName in TAFieldCounter.CustomPropertyNames)
             {
                 base.SetCustomProperty(strPropertyName, this.GetCustomProperty(strPropertyName));

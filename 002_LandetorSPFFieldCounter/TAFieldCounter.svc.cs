@@ -173,11 +173,11 @@ namespace Landetor.SPF.Fields.Counter
         /// </summary>
         public SeedNameResponse[] GetSeedsForScope(SeedNamesRequest vobjSeedNamesRequest)
         {
-            SPScope chSPScope;
+            SPScope enmSPScope;
             SeedNameResponse[] objSeedNameResponses;
             try
             {
-                chSPScope = TAFieldCounterUtility.GetSPScopeFromString(vobjSeedNamesRequest.Scope);
+                enmSPScope = TAFieldCounterUtility.GetSPScopeFromString(vobjSeedNamesRequest.Scope);
                 
                 objSeedNameResponses = null;
                 SPSecurity.RunWithElevatedPrivileges(delegate()
@@ -187,12 +187,12 @@ namespace Landetor.SPF.Fields.Counter
                             using (SPWeb web = site.AllWebs[new Guid(vobjSeedNamesRequest.WebGuid)])
                             {
                                 SPList list = null;
-                                if (chSPScope == SPScope.List)
+                                if (enmSPScope == SPScope.List)
                                 {
                                     list = web.Lists[new Guid(vobjSeedNamesRequest.ListGuid)];
                                 }
-                                List<SeedInfo> setObjectsForScope = TAFieldCounterUtility.GetSeedsForScope(list, web, chSPScope);
-                                objSeedNameResponses = (from v in setObjectsForScope
+                                List<SeedInfo> lstSeedInfos = TAFieldCounterUtility.GetSeedsForScope(list, web, enmSPScope);
+                                objSeedNameResponses = (from v in lstSeedInfos
                                                       select new SeedNameResponse()
                                                       {
                                                           SeedKey = v.SeedKey,

@@ -92,7 +92,7 @@ namespace Landetor.SPF.Fields.Counter.CONTROLTEMPLATES
             (field as TAFieldCounter).IsNew = isNewField;
             (field as TAFieldCounter).UserEditable = this.chkUserEditable.Checked;
             (field as TAFieldCounter).SeedName = Request.Form["ddlSeed"];
-            (field as TAFieldCounter).SeedScope = this.ddlScope.SelectedValue.ToString();
+            (field as TAFieldCounter).SeedScope = this.ddlScope.SelectedValue;
             field.ShowInVersionHistory = false;
         }
     }

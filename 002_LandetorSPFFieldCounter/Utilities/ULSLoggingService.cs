@@ -24,7 +24,7 @@ namespace Landetor.SPF.Fields.Utilities
         [SharePointPermission(System.Security.Permissions.SecurityAction.LinkDemand, ObjectModel = true)]
         protected override IEnumerable<SPDiagnosticsArea> ProvideAreas()
         {
-            List<SPDiagnosticsArea> _spdaList = new List<SPDiagnosticsArea>()
+            return new List<SPDiagnosticsArea>()
             {
                 new SPDiagnosticsArea(EVENT_SOURCE, new List<SPDiagnosticsCategory>()
                 {
@@ -33,7 +33,6 @@ namespace Landetor.SPF.Fields.Utilities
                     new SPDiagnosticsCategory(PROJECT_ERROR, TraceSeverity.Unexpected, EventSeverity.Error)
                 })
             };
-            return _spdaList;
         }
 
         public const string LOG_SERVICE_NAME = "SelvoBex Logging Service";

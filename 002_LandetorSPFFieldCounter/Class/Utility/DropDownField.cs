@@ -92,7 +92,7 @@ namespace Landetor.SPF.Fields.Counter.Class.Utility
                 case DataControlCellType.DataCell:
 
                     // Rows that are neither in edit nor in insert mode only show the value
-                    if (((int)rowState) < 4)
+                    if (rowState < DataControlRowState.Edit)
                     {
                         // Attach databinding to show the formatted value
                         cell.DataBinding += new EventHandler(cell_ItemDataBinding);
@@ -292,7 +292,7 @@ namespace Landetor.SPF.Fields.Counter.Class.Utility
         /// <param name="vddlDropDownList">The dropdown control to add the item</param>
         private void ApplyDropdownChoices(DropDownList vddlDropDownList)
         {
-            ListItem liDefaultList;
+            ListItem liListItem;
             string strDataTextFieldHeldValue = this.DataTextField;
 
             if (string.IsNullOrEmpty(strDataTextFieldHeldValue))
@@ -309,19 +309,19 @@ namespace Landetor.SPF.Fields.Counter.Class.Utility
                     // If we are given a string item, we can only support
                     // simple string databinding. The value returned
                     // will actually be the object.
-                    liDefaultList = new ListItem(objDataItem.ToString(), objDataItem.ToString());
-                    vddlDropDownList.Items.Add(liDefaultList);
+                    liListItem = new ListItem(objDataItem.ToString(), objDataItem.ToString());
+                    vddlDropDownList.Items.Add(liListItem);
                 }
                 else if (!string.IsNullOrEmpty(this.DataValueField))
                 {
-                    liDefaultList = new ListItem(DataBinder.GetPropertyValue(objDataItem, strDataTextFieldHeldValue, null), DataBinder.GetPropertyValue(objDataItem, this.DataValueField, null));
-                    vddlDropDownList.Items.Add(liDefaultList);
+                    liListItem = new ListItem(DataBinder.GetPropertyValue(objDataItem, strDataTextFieldHeldValue, null), DataBinder.GetPropertyValue(objDataItem, this.DataValueField, null));
+                    vddlDropDownList.Items.Add(liListItem);
                 }
                 else
                 {
                     // Just try using ToString()
-                    liDefaultList = new ListItem(objDataItem.ToString(), objDataItem.ToString());
-                    vddlDropDownList.Items.Add(liDefaultList);
+                    liListItem = new ListItem(objDataItem.ToString(), objDataItem.ToString());
+                    vddlDropDownList.Items.Add(liListItem);
                 }
             }
 

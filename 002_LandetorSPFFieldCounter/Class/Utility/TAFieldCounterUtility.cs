@@ -80,18 +80,18 @@ namespace Landetor.SPF.Fields.Counter.Class.Utility
 
             List<SeedInfo> lstSeedInfoResults = new List<SeedInfo>();
 
-            foreach (string strSeedName in objSPWeb.Properties.Keys)
+            foreach (string strSeedKey in objSPWeb.Properties.Keys)
             {
-                if (strSeedName.StartsWith(strSeedKeyPrefix))
+                if (strSeedKey.StartsWith(strSeedKeyPrefix))
                 {
-                    string strPropBagValue = objSPWeb.Properties[strSeedName];
+                    string strPropBagValue = objSPWeb.Properties[strSeedKey];
 
                     if (!string.IsNullOrEmpty(strPropBagValue))
                     {
                         string[] arrStrPropBagValues = strPropBagValue.Split(new char[] { ',' });
 
                         SeedInfo objSeedInfo = new SeedInfo();
-                        objSeedInfo.SeedKey = strSeedName;
+                        objSeedInfo.SeedKey = strSeedKey;
 
                         for (int intI = 0; intI < arrStrPropBagValues.Length; intI++)
                         {
@@ -207,19 +207,19 @@ namespace Landetor.SPF.Fields.Counter.Class.Utility
                                     // Get next value, make value string, update value and increment next value.
 
                                     int intNextSeed;
-                                    if (Int32.TryParse(arrTokensValue[2], out intNextSeed))
+                                    if (Int32.TryParse(arrTokensValue[SeedInfo.mint_PropBag_NextValue_Pos], out intNextSeed))
                                     {
-                                        int intPrefixLength;
-                                        if (!Int32.TryParse(arrTokensValue[4], out intPrefixLength))
+                                        int intWidth;
+                                        if (!Int32.TryParse(arrTokensValue[SeedInfo.mint_PropBag_Width_Pos], out intWidth))
                                         {
-                                            intPrefixLength = 0;
+                                            intWidth = 0;
                                         }
 
-                                        string strPrefix = arrTokensValue[3];
+                                        string strPrefix = arrTokensValue[SeedInfo.mint_PropBag_Prefix_Pos];
 
-                                        if (intPrefixLength > 0)
+                                        if (intWidth > 0)
                                         {
-                                            strNextValue = (intNextSeed + 1).ToString("D" + intPrefixLength.ToString());
+                                            strNextValue = (intNextSeed + 1).ToString("D" + intWidth.ToString());
                                         }
                                         else
                                         {
@@ -228,11 +228,11 @@ namespace Landetor.SPF.Fields.Counter.Class.Utility
 
                                         strNextValue = strPrefix + strNextValue;
 
-                                        string strNewSeed = arrTokensValue[0].ToString() + "," +
-                                                    arrTokensValue[1].ToString() + "," +
+                                        string strNewSeed = arrTokensValue[SeedInfo.mint_PropBag_SeedName_Pos] + "," +
+                                                    arrTokensValue[SeedInfo.mint_PropBag_Scope_Pos] + "," +
                                                     (intNextSeed + 1).ToString() + "," +
-                                                    arrTokensValue[3].ToString() + "," +
-                                                    arrTokensValue[4].ToString();
+                                                    arrTokensValue[SeedInfo.mint_PropBag_Prefix_Pos] + "," +
+                                                    arrTokensValue[SeedInfo.mint_PropBag_Width_Pos];
 
                                         spwElevatedWeb.Properties[strSeedKey] = strNewSeed;
                                         spwElevatedWeb.Properties.Update();
