@@ -52,16 +52,16 @@ namespace Landetor.SPF.LicenseManager
 
         private static void EnsureProductsList(SPWeb web)
         {
-            SPList transactionList = EnsureCustomListExists(web, "SelvoBexProducts",
+            SPList productsList = EnsureCustomListExists(web, "SelvoBexProducts",
                 "The SelvoBex products that have been installed into this farm at some point or another.");
 
-            EnsureListIsHidden(transactionList);
-            EnsureVersioningIsEnabled(transactionList);
+            EnsureListIsHidden(productsList);
+            EnsureVersioningIsEnabled(productsList);
 
-            EnsureFieldOnList(transactionList, "Description", false, SPFieldType.Note);
-            EnsureFieldOnList(transactionList, "InstallDateUTC", true, SPFieldType.DateTime);
-            EnsureFieldOnList(transactionList, "SelvoBexAppVersion", false, SPFieldType.Text);
-            EnsureFieldOnList(transactionList, "TamperedTransactionID", false, SPFieldType.Number);
+            EnsureFieldOnList(productsList, "Description", false, SPFieldType.Note);
+            EnsureFieldOnList(productsList, "InstallDateUTC", true, SPFieldType.DateTime);
+            EnsureFieldOnList(productsList, "SelvoBexAppVersion", false, SPFieldType.Text);
+            EnsureFieldOnList(productsList, "TamperedTransactionID", false, SPFieldType.Number);
         }
 
         private static void EnsureServersList(SPWeb web)
@@ -96,16 +96,16 @@ namespace Landetor.SPF.LicenseManager
 
         private static void EnsureCheckInCheckOutList(SPWeb web)
         {
-            SPList ciCoList = EnsureCustomListExists(web, "SelvoBexCheckInCheckOut",
+            SPList checkInCheckOutList = EnsureCustomListExists(web, "SelvoBexCheckInCheckOut",
                 "Manage synchronicity of actions with Check Ins and Outs.");
 
-            EnsureListIsHidden(ciCoList);
+            EnsureListIsHidden(checkInCheckOutList);
 
-            EnsureFieldOnList(ciCoList, "Who", false, SPFieldType.Text);
-            EnsureFieldOnList(ciCoList, "CheckedOut", false, SPFieldType.Boolean);
-            EnsureFieldOnList(ciCoList, "CheckOutDateUTC", true, SPFieldType.DateTime);
-            EnsureFieldOnList(ciCoList, "LastID", true, SPFieldType.Number);
-            EnsureFieldOnList(ciCoList, "CheckOutKey", true, SPFieldType.Text);
+            EnsureFieldOnList(checkInCheckOutList, "Who", false, SPFieldType.Text);
+            EnsureFieldOnList(checkInCheckOutList, "CheckedOut", false, SPFieldType.Boolean);
+            EnsureFieldOnList(checkInCheckOutList, "CheckOutDateUTC", true, SPFieldType.DateTime);
+            EnsureFieldOnList(checkInCheckOutList, "LastID", true, SPFieldType.Number);
+            EnsureFieldOnList(checkInCheckOutList, "CheckOutKey", true, SPFieldType.Text);
         }
 
         private static void EnsureListIsHidden(SPList list)

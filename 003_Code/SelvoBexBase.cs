@@ -204,9 +204,9 @@ namespace Landetor.SPF.LicenseManager
 
         #region Check In / Check Out
 
-        protected int CheckOut(string itemKey, string who, Guid checkOutkey)
+        protected int CheckOut(string itemKey, string who, Guid checkOutKey)
         {
-            LogInformation(string.Format("CheckOut(itemKey='{0}', who='{1}', checkOutkey='{2}')", itemKey, who, checkOutkey));
+            LogInformation(string.Format("CheckOut(itemKey='{0}', who='{1}', checkOutkey='{2}')", itemKey, who, checkOutKey));
             var start = DateTime.UtcNow;
             while (IsCheckedOut(itemKey))
             {
@@ -216,35 +216,35 @@ namespace Landetor.SPF.LicenseManager
                 }
                 Thread.Sleep(3000);
             }
-            var lastID = ForceCheckOut(itemKey, who, checkOutkey);
+            var lastID = ForceCheckOut(itemKey, who, checkOutKey);
 
-            if (!ConfirmCheckOut(itemKey, who, checkOutkey, lastID))
+            if (!ConfirmCheckOut(itemKey, who, checkOutKey, lastID))
             {
                 throw new ApplicationException(string.Format("{0} could not get check out for {1}", who, itemKey));
             }
 
             LogInformation(string.Format("CheckOut for '{0}' took '{1}' seconds.", itemKey, DateTime.UtcNow.Subtract(start).Seconds));
-            LogInformation(string.Format("Return CheckOut(itemKey='{0}', who='{1}', checkOutkey='{2}') lastID='{3}'", itemKey, who, checkOutkey, lastID));
+            LogInformation(string.Format("Return CheckOut(itemKey='{0}', who='{1}', checkOutkey='{2}') lastID='{3}'", itemKey, who, checkOutKey, lastID));
             return lastID;
         }
 
 
-        protected int ForceCheckOut(string itemKey, string who, Guid checkOutkey)
+        protected int ForceCheckOut(string itemKey, string who, Guid checkOutKey)
         {
-            LogInformation(string.Format("ForceCheckOut(itemKey='{0}', who='{1}', checkOutkey='{2}')", itemKey, who, checkOutkey));
+            LogInformation(string.Format("ForceCheckOut(itemKey='{0}', who='{1}', checkOutkey='{2}')", itemKey, who, checkOutKey));
             var lastID = 0;
-            var confirmedCheckIn = false;
+            var confirmedCheckOut = false;
             var start = DateTime.Now;
-            while (!confirmedCheckIn)
+            while (!confirmedCheckOut)
             {
                 lastID = 0;
-                if (!confirmedCheckIn)
+                if (!confirmedCheckOut)
                 {
                     if (start.AddMinutes(5) < DateTime.Now)
                     {
                         throw new ApplicationException(
                             string.Format("Timeout reached on Force Check Out for '{0}' by '{1}' with Key '{2}'",
-                            itemKey, who, checkOutkey));
+                            itemKey, who, checkOutKey));
                     }
                 }
 
@@ -261,7 +261,7 @@ namespace Landetor.SPF.LicenseManager
                                 SecurityElement.Escape(itemKey));
                             query.ViewAttributes = "Scope='RecursiveAll'";
                             var searchresults = list.GetItems(query);
-                            var item = (SPListItem)null;
+                            SPListItem item = null;
 
                             if (searchresults.Count > 1)
                             {
@@ -288,7 +288,7 @@ namespace Landetor.SPF.LicenseManager
                             item["Who"] = who;
                             item["CheckedOut"] = true;
                             item["CheckOutDateUTC"] = System.DateTime.UtcNow;
-                            item["CheckOutKey"] = checkOutkey.ToString();
+                            item["CheckOutKey"] = checkOutKey.ToString();
                             item.Update();
                         }
                     }
@@ -300,10 +300,10 @@ namespace Landetor.SPF.LicenseManager
 
 
 
-                confirmedCheckIn = ConfirmCheckOut(itemKey, who, checkOutkey, lastID);
+                confirmedCheckOut = ConfirmCheckOut(itemKey, who, checkOutKey, lastID);
             }
 
-            LogInformation(string.Format("Return ForceCheckOut(itemKey='{0}', who='{1}', checkOutkey='{2}') lastID='{3}'", itemKey, who, checkOutkey, lastID));
+            LogInformation(string.Format("Return ForceCheckOut(itemKey='{0}', who='{1}', checkOutkey='{2}') lastID='{3}'", itemKey, who, checkOutKey, lastID));
             return lastID;
         }
 
@@ -323,7 +323,7 @@ namespace Landetor.SPF.LicenseManager
                         SecurityElement.Escape(itemKey));
                     query.ViewAttributes = "Scope='RecursiveAll'";
                     var searchresults = list.GetItems(query);
-                    var item = (SPListItem)null;
+                    SPListItem item = null;
 
                     if (searchresults.Count > 1)
                     {
@@ -366,7 +366,7 @@ namespace Landetor.SPF.LicenseManager
                         SecurityElement.Escape(itemKey));
                     query.ViewAttributes = "Scope='RecursiveAll'";
                     var searchresults = list.GetItems(query);
-                    var item = (SPListItem)null;
+                    SPListItem item = null;
 
                     if (searchresults.Count > 1)
                     {
@@ -390,9 +390,9 @@ namespace Landetor.SPF.LicenseManager
             LogWarning(string.Format("ForceCheckIn for '{0}'.", itemKey));
         }
 
-        protected bool ConfirmCheckOut(string itemKey, string who, Guid checkOutkey, int verifyLastItemID)
+        protected bool ConfirmCheckOut(string itemKey, string who, Guid checkOutKey, int verifyLastItemID)
         {
-            LogInformation(string.Format("ConfirmCheckOut(itemKey='{0}', who='{1}', checkOutkey='{2}')", itemKey, who, checkOutkey));
+            LogInformation(string.Format("ConfirmCheckOut(itemKey='{0}', who='{1}', checkOutkey='{2}')", itemKey, who, checkOutKey));
             Thread.Sleep(3000);
             var confirmedCheckOut = false;
 
@@ -407,7 +407,7 @@ namespace Landetor.SPF.LicenseManager
                         SecurityElement.Escape(itemKey));
                     query.ViewAttributes = "Scope='RecursiveAll'";
                     var searchresults = list.GetItems(query);
-                    var item = (SPListItem)null;
+                    SPListItem item = null;
 
                     if (searchresults.Count > 1)
                     {
@@ -429,7 +429,7 @@ namespace Landetor.SPF.LicenseManager
                         {
                             confirmedCheckOut = false;
                         }
-                        else if (Guid.Parse(item["CheckOutKey"].ToString()) != checkOutkey)
+                        else if (Guid.Parse(item["CheckOutKey"].ToString()) != checkOutKey)
                         {
                             confirmedCheckOut = false;
                         }
@@ -444,7 +444,7 @@ namespace Landetor.SPF.LicenseManager
                     }
                 }
             }
-            LogInformation(string.Format("Return ConfirmCheckOut(itemKey='{0}', who='{1}', checkOutkey='{2}') result='{3}'", itemKey, who, checkOutkey, confirmedCheckOut));
+            LogInformation(string.Format("Return ConfirmCheckOut(itemKey='{0}', who='{1}', checkOutkey='{2}') result='{3}'", itemKey, who, checkOutKey, confirmedCheckOut));
             return confirmedCheckOut;
         }
 

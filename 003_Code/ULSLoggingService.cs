@@ -25,7 +25,7 @@ namespace Landetor.SPF.LicenseManager
         [SharePointPermission(System.Security.Permissions.SecurityAction.LinkDemand, ObjectModel = true)]
         protected override IEnumerable<SPDiagnosticsArea> ProvideAreas()
         {
-            List<SPDiagnosticsArea> _spdaList = new List<SPDiagnosticsArea>()
+            return new List<SPDiagnosticsArea>()
             {
                 new SPDiagnosticsArea(EVENT_SOURCE, new List<SPDiagnosticsCategory>()
                 {
@@ -34,7 +34,6 @@ namespace Landetor.SPF.LicenseManager
                     new SPDiagnosticsCategory(PROJECT_ERROR, TraceSeverity.Unexpected, EventSeverity.Error)
                 })
             };
-            return _spdaList;
         }
 
         public const string LOG_SERVICE_NAME = "SelvoBex License Manager Logging Service";

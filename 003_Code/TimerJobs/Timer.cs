@@ -11,16 +11,16 @@ namespace Landetor.SPF.LicenseManager.TimerJobs
 {
     public class LandetorLicenseCheckSchedulerJobDefinition : SPJobDefinition
     {
-        internal string mJOB_NAME;
+        internal string mJobName;
 
 
-        public LandetorLicenseCheckSchedulerJobDefinition() { mJOB_NAME = ResourceManager.GetLocalizedString("JobSchedulerService_JobName"); }
+        public LandetorLicenseCheckSchedulerJobDefinition() { mJobName = ResourceManager.GetLocalizedString("JobSchedulerService_JobName"); }
 
         public LandetorLicenseCheckSchedulerJobDefinition(SPWebService vobjWebService, SPServer server)
             : base(ResourceManager.GetLocalizedString("JobSchedulerService_JobName"), vobjWebService, server, SPJobLockType.Job)
         {
-            mJOB_NAME = ResourceManager.GetLocalizedString("JobSchedulerService_JobName");
-            Title = mJOB_NAME;
+            mJobName = ResourceManager.GetLocalizedString("JobSchedulerService_JobName");
+            Title = mJobName;
         }
 
         [SharePointPermission(System.Security.Permissions.SecurityAction.LinkDemand, ObjectModel = true)]
@@ -160,16 +160,16 @@ namespace Landetor.SPF.LicenseManager.TimerJobs
         private const string mSELVOBEX_INFO_EMAIL_ADDRESS = "info@vendor.example";
         #endregion
 
-        internal string mJOB_NAME;
+        internal string mJobName;
 
-        public LandetorLicenseNotificationJobDefinition() { mJOB_NAME = ResourceManager.GetLocalizedString("LicenseNotificationService_JobName"); }
+        public LandetorLicenseNotificationJobDefinition() { mJobName = ResourceManager.GetLocalizedString("LicenseNotificationService_JobName"); }
         
 
         public LandetorLicenseNotificationJobDefinition(SPWebService vobjWebService, SPServer server)
             : base(ResourceManager.GetLocalizedString("LicenseNotificationService_JobName"), vobjWebService, server, SPJobLockType.Job)
         {
-            mJOB_NAME = ResourceManager.GetLocalizedString("LicenseNotificationService_JobName");
-            Title = mJOB_NAME;
+            mJobName = ResourceManager.GetLocalizedString("LicenseNotificationService_JobName");
+            Title = mJobName;
         }
 
         [SharePointPermission(System.Security.Permissions.SecurityAction.LinkDemand, ObjectModel = true)]
@@ -233,15 +233,15 @@ namespace Landetor.SPF.LicenseManager.TimerJobs
 
     public class LandetorServerStatisticsUpdateJobDefinition : SPJobDefinition
     {
-        internal string mJOB_NAME;
+        internal string mJobName;
         private static object methodLock = new object();
         public LandetorServerStatisticsUpdateJobDefinition(){}
 
         public LandetorServerStatisticsUpdateJobDefinition(Guid jobInstanceID, SPService service, SPServer server)
             : base(string.Format("{0}-{1}", ResourceManager.GetLocalizedString("ServerStatisticsUpdateJobDefinition_JobName"), jobInstanceID), service, server, SPJobLockType.None)
         {
-            mJOB_NAME = string.Format("{0}-{1}", ResourceManager.GetLocalizedString("ServerStatisticsUpdateJobDefinition_JobName"), jobInstanceID);
-            Title = mJOB_NAME;
+            mJobName = string.Format("{0}-{1}", ResourceManager.GetLocalizedString("ServerStatisticsUpdateJobDefinition_JobName"), jobInstanceID);
+            Title = mJobName;
         }
 
         [SharePointPermission(System.Security.Permissions.SecurityAction.LinkDemand, ObjectModel = true)]
